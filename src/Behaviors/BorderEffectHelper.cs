@@ -1,0 +1,26 @@
+using Xamarin.Forms;
+
+namespace Galdelin.Valroren.Pro.Core.Behaviors {
+	public class BorderEffectHelper {
+		public static BorderEffect? GetBorderEffect(BindableObject obj) {
+			return (BorderEffect?)obj.GetValue(BorderEffectProperty);
+		}
+
+		public static void SetBorderEffect(BindableObject obj, BorderEffect value) {
+			obj.SetValue(BorderEffectProperty, value);
+		}
+
+		public static readonly BindableProperty BorderEffectProperty =
+			BindableProperty.CreateAttached("AttachEffect", typeof(BorderEffect), typeof(BorderEffectHelper), default(BorderEffect), propertyChanged: OnBorderEffectChanged);
+
+		/// <summary>
+		/// Only visual elements take effects, and clearing the value leaves any earlier effect in
+		/// place. Each new value is added, so setting it twice attaches two effects.
+		/// </summary>
+		private static void OnBorderEffectChanged(BindableObject bindable, object oldValue, object newValue) {
+			if (!(bindable is VisualElement view) || newValue == null) return;
+
+			view.Effects.Add((BorderEffect)newValue);
+		}
+	}
+}

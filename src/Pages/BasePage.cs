@@ -1,0 +1,91 @@
+using Galdelin.Valroren.Pro.Core.ViewModels;
+using System;
+using Xamarin.Forms;
+
+namespace Galdelin.Valroren.Pro.Core.Pages
+{
+    public partial class BasePage : ContentPage
+    {
+        DateTime? LastTap = null;
+        byte NumberOfTaps = 0;
+        /// <summary>
+        /// The check below tests for 7 before incrementing, so the eighth tap opens the secret.
+        /// </summary>
+        private const int NumberOfTapsRequired = 8;
+        private const int ToleranceInMs = 1000;
+
+        /// <summary>
+        /// The view model's OnAppearing runs before the page is set as active.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            App.Logger.LogView(this.ToString());
+
+            if (BindingContext is BaseViewModel vm)
+                vm.OnAppearing();
+
+            App.Instance.SetActivePage(this);
+        }
+        public void InitNavigation()
+        {
+            if (BindingContext is BaseViewModel vm)
+            {
+            }
+
+        }
+        public Thickness SafeAreaInset
+        {
+            get
+            {
+                SetSafeAreaInset();
+                return App.SafeAreaInset;
+            }
+        }
+
+
+        public Thickness SetSafeAreaTop(Thickness thickness)
+        {
+            // The inset is computed once, the first time it is needed. After that the cached flag
+            // is used.
+            if (App.HasUnsafeArea == null) SetSafeAreaInset();
+
+            if (App.HasUnsafeArea == true)
+                return new Thickness(thickness.Left, thickness.Top + SafeAreaInset.Top, thickness.Right, thickness.Bottom);
+            else
+                return thickness;
+        }
+        public void SecretTapped()
+        {
+            // Each tap must come less than ToleranceInMs after the previous one. The first tap
+            // always counts.
+            if (LastTap == null || (DateTime.UtcNow - (DateTime)LastTap).TotalMilliseconds < ToleranceInMs)
+            {
+                if (NumberOfTaps == 7)
+                {
+                    SecretOpened?.Invoke(null, true);
+                    NumberOfTaps = 0;
+                    LastTap = null;
+                }
+                else { NumberOfTaps++; LastTap = DateTime.UtcNow; }
+            }
+            else
+            {
+                // A late tap reports false and starts a new count at 1.
+                SecretOpened?.Invoke(null, false);
+                NumberOfTaps = 1;
+                LastTap = DateTime.UtcNow;
+            }
+        }
+        public event EventHandler<bool> SecretOpened;
+    }
+    public class BasePage<TViewModel> : BasePage
+    {
+        TViewModel viewModel;
+        /// <summary>
+        /// BindingContext is cast on first access and cached, so later BindingContext changes are
+        /// not seen here.
+        /// </summary>
+        public TViewModel ViewModel => viewModel ?? (viewModel = (TViewModel)BindingContext);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Galdelin.Valroren.Pro.Core.ViewModels
+{
+    public class UpdateAppViewModel : BaseViewModel
+    {
+        public UpdateAppViewModel()
+        {
+        }
+    }
+}
