@@ -57,6 +57,17 @@ namespace Galdelin.Valroren.Pro.Core
         public static bool TestAuthenticationFailed;
         public static string TestAppUpdateVersion;
         public static TestMaintenanceMode TestMaintenance;
+        /// <summary>
+        /// Answer of the next DisplayAlert while tests run; a test sets false to decline one alert.
+        /// </summary>
+        public static bool DisplayAlertReturnValue { get; set; } = true;
+        public static List<LogRecord> LogRecords { get; set; } = new List<LogRecord>();
+
+        /// <summary>
+        /// Idle time after which a stored PIN is asked again; the tester switch sets 10 s.
+        /// </summary>
+        public static TimeSpan ShowPinAfter { get; set; } = TimeSpan.FromSeconds(300);
+        public DateTime LastActivity { get; set; } = DateTime.UtcNow;
 
         public static bool? HasUnsafeArea { get; set; }
 
@@ -178,9 +189,9 @@ namespace Galdelin.Valroren.Pro.Core
 
             if (IsConnected)
             {
-                // Any result other than Failed counts as usable, and the unit list is reloaded
-                // from the server.
-                if (await AuthenticationService.TryAuthenticate(true) != AuthenticationResult.Failed)
+                // The online check runs, since the connection is back. Any result other than
+                // Failed counts as usable, and the unit list is reloaded from the server.
+                if (await AuthenticationService.TryAuthenticate() != AuthenticationResult.Failed)
                 {
                     InvokeOfflineMode(!IsConnected);
 
@@ -201,7 +212,8 @@ namespace Galdelin.Valroren.Pro.Core
 
         /// <summary>
         /// Demo mode gets a DemoClient. Every other mode gets an ValrorenClient built on that mode's
-        /// API URL. A mode that matches no branch gets empty URLs.
+        /// API URL, or on VALROREN_API_URL and VALROREN_AUTH_URL when they are set. A mode that
+        /// matches no branch gets empty URLs.
         /// </summary>
         private void InitDataService()
         {
@@ -244,6 +256,8 @@ namespace Galdelin.Valroren.Pro.Core
 
             if (remote == null)
             {
+                apiUrl = Environment.GetEnvironmentVariable("VALROREN_API_URL") ?? apiUrl;
+                authUrl = Environment.GetEnvironmentVariable("VALROREN_AUTH_URL") ?? authUrl;
                 remote = new ValrorenClient(Logger, apiUrl);
             }
 

@@ -43,7 +43,7 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             }
 #if DEBUG
             var endDate = DateTime.UtcNow;
-            App.Logger.Log(LogType.Information, "GoogleSheetRepository", $"GetItems successful. name: {typeof(T).Name} rows: {items.Count} executionTime: {endDate - startDate}");
+            App.Logger.Log(LogType.Info, "GoogleSheetRepository", $"GetItems successful. name: {typeof(T).Name} rows: {items.Count} executionTime: {endDate - startDate}");
 #endif
 
             return items;
@@ -178,7 +178,7 @@ namespace Galdelin.Valroren.Pro.Core.Clients
                     columns = "&tq=" + WebUtility.UrlEncode("select " + dataSource.Cell.Column);
                 }
 
-                var url = $"https://docs.google.com/spreadsheets/d/{dataSource.SpreadSheetId}/gviz/tq?gid={dataSource.SheetId}{columns}";
+                var url = $"{Environment.GetEnvironmentVariable("VALROREN_SHEETS_URL") ?? "https://docs.google.com"}/spreadsheets/d/{dataSource.SpreadSheetId}/gviz/tq?gid={dataSource.SheetId}{columns}";
                 return await GetJson(url);
             }
             catch (Exception ex)

@@ -24,7 +24,7 @@ namespace Galdelin.Valroren.Pro.Core.Controls
                 // Ordinal comparison: paths that differ only by letter case count as a change.
                 if (string.Equals(FilePath, value, StringComparison.Ordinal)) return;
                 SetValue(FilePathProperty, value);
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(FilePath));
             }
         }
     }

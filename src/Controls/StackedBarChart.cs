@@ -90,6 +90,25 @@ namespace Galdelin.Valroren.Pro.Core.Controls
             }
         }
 
+        /// <summary>
+        /// One bar per item, scaled so that the larger of the total and MaxValue fills the width;
+        /// the part of the total above MaxValue is covered by the over-limit marker.
+        /// </summary>
+        private void LoadStacks()
+        {
+            stacksLayout.Children.Clear();
+            if (StackItems == null)
+                return;
+
+            var total = StackItems.Sum(b => b.Value);
+            var factor = (WidthRequest - 2 * (padding + margin)) / Math.Max(Math.Max(total, MaxValue), 1);
+            foreach (var item in StackItems)
+                stacksLayout.Children.Add(new StackView { Color = item.Color, Value = (int)item.Value, Name = item.Name, WidthRequest = item.Value * factor });
+
+            exceededLayout.IsVisible = MaxValue > 0 && total > MaxValue;
+            exceededLayout.WidthRequest = Math.Max(total - MaxValue, 0) * factor;
+        }
+
         private async void AnimateStack()
         {
             var totalValue = StackItems.Sum(b => b.Value);

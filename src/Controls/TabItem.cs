@@ -1,7 +1,6 @@
 using System;
 using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.ViewModels;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace Galdelin.Valroren.Pro.Core.Controls
 {

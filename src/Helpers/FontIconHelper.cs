@@ -49,7 +49,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
     	    var fileName = "FontAwesome47.otf";	
     	    // Default family name that pairs with the default file above.
     	    var fontFamily = "FontAwesome";	
-    	    // Any IconFont value without its own case, including None and FontAwesome47, keeps the
+    	    // Any IconFont value without its own case, including Any and FontAwesome47, keeps the
     	    // defaults set above, so it resolves to the FontAwesome47.otf file and the
     	    // "FontAwesome" family. A new font added to the enum needs a case here as well, or it
     	    // will quietly load the default font.
@@ -114,7 +114,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
     	/// <returns>FontIcon</returns>
     	public static FontIcon GetFontIconByName(string iconName, IconFont iconFont)
     	{
-    		// IconFont.None means "search every list". The match is the first entry in FontIcons
+    		// IconFont.Any means "search every list". The match is the first entry in FontIcons
     		// order, and the FontAwesome47 entries come before the FontAwesome5FreeRegular400
     		// ones. So a name found in both, such as "bell" or "user", returns the FontAwesome47
     		// glyph. A name repeated within one list, such as the two "bell" entries in
@@ -123,7 +123,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
     		// equal: "address-card" finds only the FontAwesome5FreeRegular400 entry, because
     		// FontAwesome47 spells it "address card". A null iconName throws inside the lambda,
     		// since the list is never empty. An unknown name returns null.
-    		if (iconFont == IconFont.None)
+    		if (iconFont == IconFont.Any)
     			return FontIcons.FirstOrDefault(x => x.IconName.ToLower() == iconName.ToLower());
     		// With a specific font, only that font's entries are considered, and the same
     		// case-folded, first-match rule applies. A font with no entries here, such as
@@ -153,7 +153,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
 			        	_fontIcons = new List<FontIcon>();
 			        	// Order matters: FontAwesome47 is added first, so it wins for name-only
 			        	// lookups when both fonts share a name. Swapping these two lines would
-			        	// change which glyph and font an IconFont.None lookup returns.
+			        	// change which glyph and font an IconFont.Any lookup returns.
 			        	_fontIcons.AddRange(FontAwesome47Icons);
 			        	// AddRange copies the references from the per-font lists into this list.
 			        	// Later changes to the per-font lists after this point are not reflected

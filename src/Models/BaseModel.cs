@@ -3,13 +3,17 @@ using System.ComponentModel;
 namespace Galdelin.Valroren.Pro.Core.Models
 {
 	/// <summary>
-	/// PropertyChanged.Fody weaves change notifications into the setters of INotifyPropertyChanged
-	/// types, so the event is not raised by hand.
+	/// Setters raise change notifications by hand through RaisePropertyChanged.
 	/// </summary>
 	public class BaseModel : INotifyPropertyChanged
 	{
 		public int Id { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 	}
 }

@@ -8,4 +8,6 @@ namespace Galdelin.Valroren.Pro.Core.Models
     public class ChangeOfflineModeArgs : EventArgs
     {
     }
+
+    public delegate void ChangeOfflineModeHandler(object sender, ChangeOfflineModeArgs e);
 }

@@ -23,9 +23,10 @@ namespace Galdelin.Valroren.Pro.Core.Models
         public EventNotification[] EventNotifications { get; set; }
 
         /// <summary>
-        /// Excluded from JSON and rebuilt from Lat and Lon on each read, so it always follows them.
+        /// Excluded from JSON and rebuilt from Lat and Lon on each read, so it always follows them;
+        /// setting it writes Lat and Lon.
         /// </summary>
         [JsonIgnore]
-        public Position Position { get { return new Position(Lat, Lon); } }
+        public Position Position { get { return new Position(Lat, Lon); } set { Lat = value.Latitude; Lon = value.Longitude; } }
 	}
 }

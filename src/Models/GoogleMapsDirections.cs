@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Galdelin.Valroren.Pro.Core.Models
 {
     /// <summary>
@@ -61,5 +63,26 @@ namespace Galdelin.Valroren.Pro.Core.Models
     public class OverviewPolyline
     {
         public string points { get; set; }
+    }
+
+    public class Step
+    {
+        public StartLocation start_location { get; set; }
+    }
+
+    public class Leg
+    {
+        public Distance distance { get; set; }
+        public List<Step> steps { get; set; }
+    }
+
+    public class Route
+    {
+        public List<Leg> legs { get; set; }
+    }
+
+    public class Root
+    {
+        public List<Route> routes { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Galdelin.Valroren.Pro.Core.Enums;
-using Galdelin.Valroren.Pro.Core.Extensions;
 
 namespace Galdelin.Valroren.Pro.Core.Models
 {

@@ -1,6 +1,8 @@
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace Galdelin.Valroren.Pro.Core.Pages
 {
@@ -43,6 +45,18 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             }
         }
 
+
+        /// <summary>
+        /// On iOS the page's safe-area insets replace App.SafeAreaInset; elsewhere the inset the
+        /// head passed to App is kept. Any inset at the top or bottom counts as an unsafe area.
+        /// </summary>
+        public void SetSafeAreaInset()
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+                App.SafeAreaInset = On<iOS>().SafeAreaInsets();
+
+            App.HasUnsafeArea = App.SafeAreaInset.Top > 0 || App.SafeAreaInset.Bottom > 0;
+        }
 
         public Thickness SetSafeAreaTop(Thickness thickness)
         {

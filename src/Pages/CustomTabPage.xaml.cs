@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Galdelin.Valroren.Pro.Core.Pages
 {
-    public partial class CustomTabPage : ContentPage
+    public partial class CustomTabPage : BasePage
     {
         private bool isSafeAreaSet;
 

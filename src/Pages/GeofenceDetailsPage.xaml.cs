@@ -1,3 +1,4 @@
+using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using System;
 using System.ComponentModel;
@@ -8,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Galdelin.Valroren.Pro.Core.Pages
 {
-    [XamlFilePath("Pages/GeofenceDetailsPage.xaml")]
     public partial class GeofenceDetailsPage : BasePage<GeofenceDetailsViewModel>
     {
         /// <summary>

@@ -10,8 +10,8 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             InitializeComponent();
             InitNavigation();
             // Only the version label is rebound to the app-wide view model; its sibling
-            // company-name label keeps the page's LoginViewModel context, so Color there resolves
-            // against the login view model.
+            // company-name label keeps the page's LoginViewModel context and takes only its Color
+            // from the app-wide view model.
             AppVersionLabel.BindingContext = App.AppViewModel;
 
             // The secret toggle only shows or hides the tab switch bound to IsAppModeVisible.

@@ -6,22 +6,17 @@ using Xamarin.Essentials;
 using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.Services;
 using Galdelin.Valroren.Pro.Core.Helpers;
-using Galdelin.Valroren.Pro.Core.Models.Api;
 using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE;
 using Plugin.Fingerprint;
 using System.Security.Cryptography.X509Certificates;
-using Galdelin.Valroren.Pro.Core.ViewModels.Controls;
 using Galdelin.Valroren.Pro.Core.Models;
-using Galdelin.Valroren.Pro.Core.Controls.DataGrid;
 using ContextMenu.Views;
 using Microsoft.AppCenter.Analytics;
 using ContextMenu;
-using Galdelin.Valroren.Pro.Core.Models.Backup;
 using System.Security.Cryptography;
-using Galdelin.Valroren.Pro.Core.Helpers.AesCrypto;
 
 namespace Galdelin.Valroren.Pro.Core.Pages
 {
@@ -29,7 +24,6 @@ namespace Galdelin.Valroren.Pro.Core.Pages
     /// UnitDetailsPage is the page where customer can view the all of telemetries information.
     /// Contains an instance of UnitDetailsViewModel.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UnitDetailsPage : BasePage<UnitDetailsViewModel>
     {
         /// <summary>
@@ -225,7 +219,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 // actions come from a separate context template; the grid must be complete before
                 // this call.
                 menuView.SetValue(BaseContextMenuView.ViewProperty, rideGrid);
-                menuView.SetValue(BaseContextMenuView.ContextTemplateProperty, CreateRideContextTemplate());
+                menuView.SetValue(BaseContextMenuView.ContextTemplateProperty, CreateTripTypeSwipeTemplate());
                 return menuView;
             });
         }

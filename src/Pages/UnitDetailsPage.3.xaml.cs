@@ -8,17 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Galdelin.Valroren.Pro.Core.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UnitDetailsPage : BasePage<UnitDetailsViewModel>
-    {        
-
-     
-
-        public UnitDetailsPage()
-        {
-            InitializeComponent();
-        }
-
+    {
         /// <summary>
         /// Builds the swipe content shown for each trip: three buttons side by side, one per trip
         /// type. A button stays hidden while its IsNot* flag on the trip is false, so the trip's

@@ -74,15 +74,5 @@ namespace Galdelin.Valroren.Pro.Core.Pages {
 				return grid;
 			});
 		}
-
-		/// <summary>
-		/// Page resources win over application resources. A key missing from both throws from the
-		/// application lookup.
-		/// </summary>
-		private Style FindStyle(string key) {
-			if (Resources != null && Resources.TryGetValue(key, out var value))
-				return (Style)value;
-			return (Style)Application.Current.Resources[key];
-		}
 	}
 }

@@ -13,6 +13,9 @@ namespace Galdelin.Valroren.Pro.Core.Pages
         public UnitDetailsPage()
         {
             InitializeComponent();
+            CollectionView.ItemTemplate = CreateRideTemplate();
+            CollectionView.FooterTemplate = CreateLoadingMoreTemplate();
+            EventsCollectionView.ItemTemplate = CreateEventTemplate();
         }
 
         protected override void OnAppearing()

@@ -1,4 +1,3 @@
-using Galdelin.Valroren.Pro.Core.Managers.Auth.Cognito;
 using Galdelin.Valroren.Pro.Core.Models;
 using Galdelin.Valroren.Pro.Core.Pages;
 using Galdelin.Valroren.Pro.Core.Services;
@@ -427,7 +426,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
                 // The map is centred on 52, 5 with a radius of twice the geofence radius. While
                 // location updating is on, the geofence position follows the map centre.
                 detailsPage.Map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(52, 5),
-                    Distance.FromMeters(detailsVm.SelectedGeofence.Radius * 2)));
+                    Xamarin.Forms.Maps.Distance.FromMeters(detailsVm.SelectedGeofence.Radius * 2)));
 
                 // A fixed wait is used because the region change is asynchronous and nothing here
                 // signals when it has finished.

@@ -2,7 +2,6 @@ using Galdelin.Valroren.Pro.Core.Clients;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Pages;
 using Galdelin.Valroren.Pro.Core.Services;
-using Galdelin.Valroren.Pro.Core.Test.Enums;
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using Galdelin.Valroren.Pro.Core.Views;
 using System;

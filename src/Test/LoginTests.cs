@@ -1,7 +1,6 @@
 using Galdelin.Valroren.Pro.Core.Clients;
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Pages;
-using Galdelin.Valroren.Pro.Core.Test.Enums;
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using Galdelin.Valroren.Pro.Core.Views;
 using Xamarin.Essentials;

@@ -1,6 +1,5 @@
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Pages;
-using Galdelin.Valroren.Pro.Core.Test.Enums;
 using Galdelin.Valroren.Pro.Core.Views;
 using System.Threading.Tasks;
 

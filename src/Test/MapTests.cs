@@ -1,7 +1,6 @@
 using Galdelin.Valroren.Pro.Core.Clients;
 using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.Enums;
-using Galdelin.Valroren.Pro.Core.Interfaces.Services;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Models;
 using Galdelin.Valroren.Pro.Core.ViewModels;
@@ -306,6 +305,33 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await Assert(customPin.Image == "red_circle", "Pin.Image should be red_circle, but is " + customPin.Image);
             await Assert(vm.CustomPins.Count == 2, "Count should be 2");
 
+        }
+
+        public async Task UpdatePinLocationTest(int delay)
+        {
+            _delay = delay;
+            // Like UpdatePinColorTest, this relies on the unit and tag pins that PrepareMapTest
+            // left on the map, with the units reloaded from the test data.
+            var customPin = vm.CustomPins.First(x => x.Name == unit);
+            var lat = customPin.Position.Latitude;
+            var lon = customPin.Position.Longitude;
+
+            await Task.Delay(delay);
+            // The position is changed on the shared unit object before the refresh, so the pin has
+            // to follow Lat and Lon.
+            App.Units.First(x => x.UnitName == unit).Lat = lat + 0.1;
+            App.Units.First(x => x.UnitName == unit).Lon = lon + 0.1;
+            var list = App.Units;
+            await UpdateUnits(list.ToList());
+            customPin = vm.CustomPins.First(x => x.Name == unit);
+            await Assert(customPin.Position.Latitude == lat + 0.1 && customPin.Position.Longitude == lon + 0.1, $"Pin.Position should be {lat + 0.1}, {lon + 0.1}, but is {customPin.Position.Latitude}, {customPin.Position.Longitude}");
+            await Assert(vm.CustomPins.Count == 2, "Count should be 2");
+
+            await Task.Delay(delay);
+            await UpdateUnits(null);
+            customPin = vm.CustomPins.First(x => x.Name == unit);
+            await Assert(customPin.Position.Latitude == lat && customPin.Position.Longitude == lon, $"Pin.Position should be {lat}, {lon}, but is {customPin.Position.Latitude}, {customPin.Position.Longitude}");
+            await Assert(vm.CustomPins.Count == 2, "Count should be 2");
         }
 
         async Task PrepareMapTest()

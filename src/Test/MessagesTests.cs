@@ -1,4 +1,5 @@
 using Galdelin.Valroren.Frontend.Api.Models.PushNotifications;
+using Galdelin.Valroren.Pro.Core.Pages;
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using Galdelin.Valroren.Pro.Core.Views;
 using System.Linq;

@@ -56,6 +56,90 @@ namespace Galdelin.Valroren.Pro.Core.Test
         }
 
 
+        /// <summary>
+        /// Code0 has rides, so its dashboard is a vehicle one with the distance of those rides.
+        /// </summary>
+        private async Task TestVehicleDashboardWithMilageRegistration(int delay)
+        {
+            Source = "TestVehicleDashboardWithMilageRegistration";
+            await OpenDashboard("Code0", delay);
+
+            await Assert(detailsVm.Rides.Any(), "Rides should NOT be empty");
+            await Assert(detailsVm.Dashboard.Vehicle != null, "Dashboard.Vehicle should NOT be null");
+            await Assert(detailsVm.Dashboard.Equipment == null, "Dashboard.Equipment should be null");
+            await Assert(detailsVm.Dashboard.Vehicle.CurrentMilage > 0, "CurrentMilage should be more than 0");
+            await Assert(detailsVm.IsVehicle, "IsVehicle should be true");
+            await Assert(!detailsVm.IsEquipment, "IsEquipment should be false");
+            await Assert(detailsVm.RouteStackItems != null, "RouteStackItems should NOT be null");
+
+            detailsVm.TabSelected(detailsVm.Tab1);
+            await CloseDetailsPage();
+        }
+
+        /// <summary>
+        /// Code3 (unit Id 3) has no rides; the demo gives it 1500, 1200 and 150 hours.
+        /// </summary>
+        private async Task TestEquipmentWithHours(int delay)
+        {
+            Source = "TestEquipmentWithHours";
+            await OpenDashboard("Code3", delay);
+
+            await Assert(!detailsVm.Rides.Any(), "Rides should be empty");
+            await Assert(detailsVm.Dashboard.Vehicle == null, "Dashboard.Vehicle should be null");
+            await Assert(detailsVm.Dashboard.Equipment != null, "Dashboard.Equipment should NOT be null");
+            await Assert(detailsVm.IsEquipment, "IsEquipment should be true");
+            await Assert(!detailsVm.IsVehicle, "IsVehicle should be false");
+            await Assert(detailsVm.Dashboard.Equipment.CurrentIgnitionTime == 1500, "CurrentIgnitionTime should be 1500");
+            await Assert(detailsVm.Dashboard.Equipment.CurrentOperatingTime == 1200, "CurrentOperatingTime should be 1200");
+            await Assert(detailsVm.Dashboard.Equipment.CurrentPtoOperatingTime == 150, "CurrentPtoOperatingTime should be 150");
+            await Assert(detailsVm.Dashboard.Equipment.HasCurrentIgnitionTime, "HasCurrentIgnitionTime should be true");
+            await Assert(detailsVm.Dashboard.Equipment.HasCurrentOperatingTime, "HasCurrentOperatingTime should be true");
+            await Assert(detailsVm.Dashboard.Equipment.HasCurrentPtoOperatingTime, "HasCurrentPtoOperatingTime should be true");
+
+            detailsVm.TabSelected(detailsVm.Tab1);
+            await CloseDetailsPage();
+        }
+
+        /// <summary>
+        /// Code5 has no rides and no demo hours, so every time is -1 and none is shown.
+        /// </summary>
+        private async Task TestEquipmentWithoutHours(int delay)
+        {
+            Source = "TestEquipmentWithoutHours";
+            await OpenDashboard("Code5", delay);
+
+            await Assert(!detailsVm.Rides.Any(), "Rides should be empty");
+            await Assert(detailsVm.Dashboard.Vehicle == null, "Dashboard.Vehicle should be null");
+            await Assert(detailsVm.Dashboard.Equipment != null, "Dashboard.Equipment should NOT be null");
+            await Assert(detailsVm.IsEquipment, "IsEquipment should be true");
+            await Assert(!detailsVm.Dashboard.Equipment.HasCurrentIgnitionTime, "HasCurrentIgnitionTime should be false");
+            await Assert(!detailsVm.Dashboard.Equipment.HasCurrentOperatingTime, "HasCurrentOperatingTime should be false");
+            await Assert(!detailsVm.Dashboard.Equipment.HasCurrentPtoOperatingTime, "HasCurrentPtoOperatingTime should be false");
+
+            detailsVm.TabSelected(detailsVm.Tab1);
+            await CloseDetailsPage();
+        }
+
+        /// <summary>
+        /// Opens the unit from the expanded Group1 and shows its dashboard tab. Each test goes back
+        /// to the routes tab before closing, so the next unit opens on it as this one did.
+        /// </summary>
+        private async Task OpenDashboard(string unitCode, int delay)
+        {
+            await Task.Delay(delay);
+            SelectUnit(unitCode);
+            await WaitForPage<UnitDetailsPage>();
+            // The page loads its data in the background, so the busy flag is given time to be set.
+            await Task.Delay(delay);
+            detailsVm = (UnitDetailsViewModel)ActivePage.BindingContext;
+            await WaitUntil(() => !detailsVm.IsBusy, ToString(), "UnitDetailsViewModel is still busy", 5000);
+            await Assert(detailsVm.SelectedUnit.UnitCode, unitCode, $"SelectedUnit should be {unitCode}");
+
+            detailsVm.TabSelected(detailsVm.Tab2);
+            await Task.Delay(delay);
+            await Assert(detailsVm.Tab2.IsSelected, "Dashboard tab should be selected");
+        }
+
         private async Task CloseDetailsPage()
         {
             await Task.Delay(_delay);

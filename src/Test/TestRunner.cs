@@ -5,10 +5,7 @@ using System.Threading.Tasks;
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.Models;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
-using Constants = Galdelin.Valroren.Pro.Core.Services.ConstantsService;
 
 namespace Galdelin.Valroren.Pro.Core.Test
 {
@@ -38,7 +35,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
                 {
                     // Login tests expect to begin on the login page, so the user is logged out
                     // without showing the logout UI.
-                    await App.Instance.Logout(show: false);
+                    await App.Instance.Logout(false);
                     await Task.Delay(delay);
 
                     await loginTest.Run(delay);

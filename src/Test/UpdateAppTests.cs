@@ -92,7 +92,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             //Continue past the update page to the login
 
-            App.Instance.ContinueToLoginOrPin(bypassUpdate: true);
+            App.Instance.ContinueToLoginOrPin(overrideChecks: true);
 
             await WaitForPage<LoginPage>();
 

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Models;
 using Galdelin.Valroren.Pro.Core.Pages;
-using Galdelin.Valroren.Pro.Core.Themes;
 
 namespace Galdelin.Valroren.Pro.Core.ViewModels
 {

@@ -1,5 +1,4 @@
 using Galdelin.Valroren.Pro.Core.Enums;
-using Galdelin.Valroren.Pro.Core.Enums.Sentry;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Services;
 using System;

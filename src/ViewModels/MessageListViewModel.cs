@@ -1,6 +1,4 @@
-using Galdelin.Valroren.Pro.Core.Configuration.Models;
 using Galdelin.Valroren.Pro.Core.Enums;
-using Galdelin.Valroren.Pro.Core.Enums.Sentry;
 using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Models;
@@ -70,6 +68,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
         public MessageListViewModel()
         {
             PullToRefreshCommand = new Command(async () => await RefreshMessages());
+            LoadMoreCommand = new Command(async () => await LoadMoreMessages());
             // A push notification reloads the whole list from the first load path.
             App.Instance.PushNotificationRecieved += PushNotificationRecieved;
 

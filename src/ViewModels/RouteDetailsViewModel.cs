@@ -1,4 +1,3 @@
-using Galdelin.Valroren.Pro.Core.Configuration.Models;
 using Galdelin.Valroren.Pro.Core.Models;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -15,7 +15,6 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
     using Galdelin.Valroren.Pro.Core.PushNotifications.Models;
     using Galdelin.Valroren.Pro.Core.PushNotifications.Services;
     using Galdelin.Valroren.Pro.Core.Test;
-    using Plugin.Fingerprint;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Message = Galdelin.Valroren.Pro.Core.Models.Message;

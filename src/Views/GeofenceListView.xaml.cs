@@ -14,8 +14,6 @@ namespace Galdelin.Valroren.Pro.Core.Views
         public GeofenceListView()
         {
             InitializeComponent();
-            // Safe area is disabled here; top insets are applied through SetSafeAreaTop instead.
-            On<iOS>().SetUseSafeArea(false);
         }
 
         public override void OnAppearing()

@@ -7,6 +7,15 @@ namespace Galdelin.Valroren.Pro.Core.Views
 {
     public partial class HomeView : BaseView<ViewModels.HomeViewModel>
     {
+        private HomeView HomeView1;
+        private Grid MainGrid;
+        private CustomMap Map1;
+        private AppModeIndicator AppModeIndicator;
+        private Frame SearchFrame;
+        private IconButtonInverted MapTypeButton;
+        private ActivityIndicator ActivityIndicator1;
+        private GroupedUnitsListView GroupedUnitsListView1;
+
         /// <summary>
         /// Resources must be assigned before any StaticResource lookup.
         /// </summary>

@@ -3,7 +3,6 @@ using Galdelin.Valroren.Pro.Core.Services;
 using Xamarin.Forms;
 using Galdelin.Valroren.Pro.Core.Controls;
 
-using Galdelin.Valroren.Pro.Core.Services.Database;
 using Galdelin.Valroren.Pro.Core.Models;
 using Device = Xamarin.Forms.Device;
 
@@ -26,6 +25,14 @@ namespace Galdelin.Valroren.Pro.Core.Views
         private void SettingsPage_SecretOpened(object sender, bool open)
         {
             ViewModel.ShowTestControls(open);
+        }
+
+        /// <summary>
+        /// Handler for the hidden tap; it only forwards to SecretTapped.
+        /// </summary>
+        private void HandleSecretTap()
+        {
+            SecretTapped();
         }
 
         public override void OnAppearing()

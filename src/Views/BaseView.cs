@@ -1,0 +1,97 @@
+using Galdelin.Valroren.Pro.Core.Helpers;
+using System;
+using Xamarin.Forms;
+
+namespace Galdelin.Valroren.Pro.Core.Views
+{
+    /// <summary>
+    /// A tab of CustomTabPage. The page sets Index and shows the view; the tab bar shows its
+    /// IconText, Title and BadgeCount, and the badge follows the view model's BadgeCount.
+    /// </summary>
+    public class BaseView : ContentView
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(BaseView));
+        public static readonly BindableProperty BadgeCountProperty = BindableProperty.Create(nameof(BadgeCount), typeof(int), typeof(BaseView), 0);
+
+        DateTime? LastTap = null;
+        byte NumberOfTaps = 0;
+
+        public BaseView()
+        {
+            SetBinding(BadgeCountProperty, new Binding("BadgeCount"));
+        }
+
+        public int Index { get; set; }
+        public string IconText { get; set; }
+        public IconFont IconFont { get; set; }
+        public bool Offline { get; set; }
+
+        public string Title
+        {
+            get => (string)GetValue(TitleProperty);
+            set => SetValue(TitleProperty, value);
+        }
+
+        public int BadgeCount
+        {
+            get => (int)GetValue(BadgeCountProperty);
+            set => SetValue(BadgeCountProperty, value);
+        }
+
+        /// <summary>
+        /// Called by CustomTabPage each time the view is shown. The views call their view model's
+        /// OnAppearing themselves.
+        /// </summary>
+        public virtual void OnAppearing()
+        {
+            App.Logger.LogView(this.ToString());
+        }
+
+        /// <summary>
+        /// A view cannot read the safe area itself; the hosting page computes it.
+        /// </summary>
+        public Thickness SafeAreaInset => App.SafeAreaInset;
+
+        public Thickness SetSafeAreaTop(Thickness thickness)
+        {
+            if (App.HasUnsafeArea == true)
+                return new Thickness(thickness.Left, thickness.Top + SafeAreaInset.Top, thickness.Right, thickness.Bottom);
+            else
+                return thickness;
+        }
+
+        public void SecretTapped()
+        {
+            // Each tap must come less than a second after the previous one; the eighth opens the
+            // secret, as on BasePage.
+            if (LastTap == null || (DateTime.UtcNow - (DateTime)LastTap).TotalMilliseconds < 1000)
+            {
+                if (NumberOfTaps == 7)
+                {
+                    SecretOpened?.Invoke(null, true);
+                    NumberOfTaps = 0;
+                    LastTap = null;
+                }
+                else { NumberOfTaps++; LastTap = DateTime.UtcNow; }
+            }
+            else
+            {
+                SecretOpened?.Invoke(null, false);
+                NumberOfTaps = 1;
+                LastTap = DateTime.UtcNow;
+            }
+        }
+
+        public event EventHandler<bool> SecretOpened;
+    }
+
+    public class BaseView<TViewModel> : BaseView
+    {
+        TViewModel viewModel;
+
+        /// <summary>
+        /// BindingContext is cast on first access and cached, as on BasePage.
+        /// </summary>
+        public TViewModel ViewModel => viewModel ?? (viewModel = (TViewModel)BindingContext);
+    }
+}
