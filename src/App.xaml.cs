@@ -691,16 +691,16 @@ namespace Galdelin.Valroren.Pro.Core
         }
 
         /// <summary>
-        /// This assumes MainPage is a NavigationPage. After one modal is popped, the next modal on
+        /// Modals are pushed on MainPage's navigation. After one modal is popped, the next modal on
         /// top, or MainPage itself, becomes the active page.
         /// </summary>
         public async void CloseDetailsPage()
         {
-            if ((MainPage as NavigationPage).Navigation.ModalStack.Count > 0)
-                await (MainPage as NavigationPage).Navigation.PopModalAsync();
+            if (MainPage.Navigation.ModalStack.Count > 0)
+                await MainPage.Navigation.PopModalAsync();
 
-            if ((MainPage as NavigationPage).Navigation.ModalStack.Count > 0)
-                SetActivePage((MainPage as NavigationPage).Navigation.ModalStack.Last());
+            if (MainPage.Navigation.ModalStack.Count > 0)
+                SetActivePage(MainPage.Navigation.ModalStack.Last());
             else
                 SetActivePage(this.MainPage);
         }
@@ -709,7 +709,7 @@ namespace Galdelin.Valroren.Pro.Core
 
         public async Task PushModalAsync(Page page)
         {
-            await (MainPage as NavigationPage).Navigation.PushModalAsync(page);
+            await MainPage.Navigation.PushModalAsync(page);
         }
 
         /// <summary>
@@ -717,9 +717,9 @@ namespace Galdelin.Valroren.Pro.Core
         /// </summary>
         public async Task PopToRoot()
         {
-            while ((MainPage as NavigationPage).Navigation.ModalStack.Count > 0)
+            while (MainPage.Navigation.ModalStack.Count > 0)
             {
-                await (MainPage as NavigationPage).Navigation.PopModalAsync();
+                await MainPage.Navigation.PopModalAsync();
             }
 
             SetActivePage(TabsPage);
