@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Host;
 using Xamarin.Essentials;
@@ -11,14 +12,14 @@ using Xunit;
 namespace Galdelin.Valroren.Pro.Tests
 {
     /// <summary>
-    /// Starts the app as the head joins it, on a clean phone: the servers stand-in (once), the
-    /// device stand-ins reset, then a new App.
+    /// Starts the app as the head joins it, on a clean phone: the servers stand-in (once, on the
+    /// small workbook in TestData), the device stand-ins reset, then a new App.
     /// </summary>
     public static class AppSession
     {
         public static App Start(Action onCleanPhone = null)
         {
-            Head.StartServers().GetAwaiter().GetResult();
+            Head.StartServers(Path.Combine(AppContext.BaseDirectory, "TestData")).GetAwaiter().GetResult();
             EssentialsStandIn.Reset();
             Platform.Reset();
             Platform.Output = null;
