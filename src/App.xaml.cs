@@ -581,6 +581,9 @@ namespace Galdelin.Valroren.Pro.Core
 
         public void ContinueToPinPage()
         {
+            // Reset first: building the page raises property changes, which count as activity and
+            // would otherwise call this method again while the page is still being built.
+            LastActivity = DateTime.UtcNow;
             if (pinPage == null)
             {
                 pinPage = new PinPage(false);
@@ -590,7 +593,6 @@ namespace Galdelin.Valroren.Pro.Core
             {
                 MainPage = pinPage;
             });
-            LastActivity = DateTime.UtcNow;
         }
 
         /// <summary>

@@ -228,7 +228,8 @@ namespace Galdelin.Valroren.Pro.Core.Clients
         public async Task<IEnumerable<Message>> GetMessages(int pageSize, int pageIndex)
         {
             await SimulateServerDelay();
-            return App.Messages;
+            // Pages are 0-based, as MessageListViewModel asks for them.
+            return App.Messages?.Skip(pageIndex * pageSize).Take(pageSize).ToList();
         }
 
         public async Task<Message> SetMessageRead(int id, bool isRead)

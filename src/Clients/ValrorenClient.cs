@@ -205,14 +205,30 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             return await Get<Company>($"/v1/Companies/{Uri.EscapeDataString(company)}");
         }
 
+        /// <summary>
+        /// An acceptance is also kept in LocalStorageHelper.HasAcceptedTandC, as DemoClient keeps
+        /// it: the terms page reads that flag to offer Accept or Close.
+        /// </summary>
         public async Task<bool> HasAcceptedTandC()
         {
-            return await Get<bool>("/v1/TermsAndConditions");
+            bool accepted = await Get<bool>("/v1/TermsAndConditions");
+            if (accepted)
+            {
+                LocalStorageHelper.HasAcceptedTandC = true;
+            }
+
+            return accepted;
         }
 
         public async Task<bool> AcceptTandC()
         {
-            return await RequestHelper.Post(Url("/v1/TermsAndConditions")) != null;
+            bool accepted = await RequestHelper.Post(Url("/v1/TermsAndConditions")) != null;
+            if (accepted)
+            {
+                LocalStorageHelper.HasAcceptedTandC = true;
+            }
+
+            return accepted;
         }
 
         public async Task<bool> HasEmailAddress()

@@ -380,20 +380,24 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
             Preferences.Set(PreferenceKey.InFilterUnits.ToString(), serializedFilteredUnitIds);
         }
 
+        /// <summary>
+        /// Dropping the cached list makes the next read of Units load what was just stored.
+        /// </summary>
         public static void SetUnits(IEnumerable<Unit> unitsToSave)
         {
             string serializedUnits = JsonConvert.SerializeObject(unitsToSave);
             Preferences.Set(OfflineKey.Units.ToString(), serializedUnits);
+            units = null;
         }
 
         /// <summary>
-        /// Writes to the same key as SetUnits, but the cached Units list is not refreshed by either
-        /// method.
+        /// Writes to the same key as SetUnits, and drops the cached list as SetUnits does.
         /// </summary>
         public static void SetImmobilizerStates(IEnumerable<Unit> unitsToSave)
         {
             string serializedUnits = JsonConvert.SerializeObject(unitsToSave);
             Preferences.Set(OfflineKey.Units.ToString(), serializedUnits);
+            units = null;
         }
     }
 }

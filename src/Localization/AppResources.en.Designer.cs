@@ -83,7 +83,7 @@ namespace Galdelin.Valroren.Pro.Core.Localization {
         }
         
         /// <summary>
-        ///   Zoekt een gelokaliseerde tekenreeks die %d attempts remaining lijkt.
+        ///   Zoekt een gelokaliseerde tekenreeks die {0} attempts remaining lijkt.
         /// </summary>
         internal static string AttemptsRemaining {
             get {

@@ -113,8 +113,9 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 tabView.Tapped += BottomTabView_Tapped;
                 tabView.BindingContext = view;
                 // Badge and title follow the view itself, because the tab's BindingContext is the
-                // view.
-                tabView.Bind(BottomTabView.BadgeCountProperty, "BadgeCount");
+                // view. The badge goes one way: a write-back from the tab (TwoWay by default) would
+                // replace the view's binding to its view model's count.
+                tabView.Bind(BottomTabView.BadgeCountProperty, "BadgeCount", BindingMode.OneWay);
                 tabView.Bind(BottomTabView.TextProperty, "Title");
                 Tabs.Children.AddHorizontal(tabView);
 
@@ -131,7 +132,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                     };
                     tabView.Tapped += BottomTabView_Tapped;
                     tabView.BindingContext = view;
-                    tabView.Bind(BottomTabView.BadgeCountProperty, "BadgeCount");
+                    tabView.Bind(BottomTabView.BadgeCountProperty, "BadgeCount", BindingMode.OneWay);
                     tabView.Bind(BottomTabView.TextProperty, "Title");
                     OfflineTabs.Children.AddHorizontal(tabView);
                 }

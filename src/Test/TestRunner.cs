@@ -137,15 +137,16 @@ namespace Galdelin.Valroren.Pro.Core.Test
                 App.IsRunningTests = false;
                 await ShowTestSummary(duration);
                 // Runs after the summary because the summary reads TestErrors, Checks and
-                // LogRecords, which this resets.
+                // LogRecords, which this resets; it sets IsRunningTests, so that is cleared again
+                // for the app to show its alerts.
                 ClearTestValues();
+                App.IsRunningTests = false;
                 App.AppViewModel.SetMode(App.Instance.Mode);
             }
         }
 
         /// <summary>
-        /// Sets IsRunningTests to true, so calling this in the finally block flips it back on until
-        /// SetMode restores normal operation.
+        /// Sets IsRunningTests to true; the finally block of RunTests clears it after calling this.
         /// </summary>
         void ClearTestValues()
         {

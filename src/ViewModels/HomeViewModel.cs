@@ -564,11 +564,12 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
                 if (SelectedUnit.EnhancedSurveillance == null)
                 {
-                    var enhancedSurveillance = await App.DataService.GetEnhancedSurveillance(SelectedUnit.UnitCode);
-                    // The selection may have been cleared while the request was running. This
-                    // check keeps the result from being written to a unit that is no longer
-                    // selected.
-                    if (SelectedUnit == null)
+                    var unit = SelectedUnit;
+                    var enhancedSurveillance = await App.DataService.GetEnhancedSurveillance(unit.UnitCode);
+                    // The selection may have been cleared or changed while the request was
+                    // running. This check keeps the result from being written to a unit that is
+                    // no longer selected.
+                    if (SelectedUnit != unit)
                     {
                         return;
                     }

@@ -240,6 +240,9 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
         /// </summary>
         public async Task RefreshMessages()
         {
+            // A refresh loads the first page again, so paging starts over.
+            pageIndex = 0;
+            isEndOfList = false;
             Messages = null;
             await LoadMessages();
         }
@@ -275,8 +278,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
         {
             if (message != null)
             {
-                // The badge is lowered locally at once, and it never goes below zero.
-                if (BadgeCount > 0)
+                // An unread message lowers the badge locally at once, and it never goes below zero.
+                if (BadgeCount > 0 && !message.IsRead)
                     BadgeCount--;
 
                 if (message.MessageData == null || !message.MessageData.Any(b => b.Name == "messageId"))

@@ -31,6 +31,18 @@ namespace Plugin.BLE
         /// How long a scan runs when nothing stops it, in milliseconds. Default 10000.
         /// </summary>
         public static int ScanTimeout { get; set; } = 10000;
+
+        /// <summary>
+        /// Test hook: a phone whose app has just started: Bluetooth on, a new box in range, the
+        /// default scan time, and no handlers left on the adapter from an earlier app.
+        /// </summary>
+        public static void Reset()
+        {
+            State = BluetoothState.On;
+            Box = new ImmobilizerBox();
+            ScanTimeout = 10000;
+            ((Adapter)Current.Adapter).DropHandlers();
+        }
     }
 
     /// <summary>
@@ -111,6 +123,12 @@ namespace Plugin.BLE
         public event EventHandler<DeviceEventArgs> DeviceConnected;
 
         public ScanMode ScanMode { get; set; } = ScanMode.LowPower;
+
+        internal void DropHandlers()
+        {
+            DeviceDiscovered = null;
+            DeviceConnected = null;
+        }
 
         public bool IsScanning
         {

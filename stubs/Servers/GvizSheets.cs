@@ -26,15 +26,34 @@ namespace Servers
         /// </summary>
         public string GetResponse(string gid)
         {
-            if (gid.Any(ch => !char.IsAsciiLetterOrDigit(ch) && ch != '-' && ch != '_'))
+            var records = ReadSheet(gid);
+            if (records == null)
                 return null;
-            var file = Path.Combine(folder, gid + ".csv");
-            if (!File.Exists(file))
-                return null;
-            var records = ReadCsv(File.ReadAllText(file));
             var header = records.Count > 0 ? records[0] : new List<string>();
             var rows = records.Skip(1).Where(r => r.Any(v => v.Length > 0)).ToList();
             return "/*O_o*/\ngoogle.visualization.Query.setResponse(" + ToJson(header, rows) + ");";
+        }
+
+        /// <summary>
+        /// The sheet's rows as column label to trimmed cell text, empty cells left out (the
+        /// tracking API stand-in seeds its state from them); empty when there is no such sheet.
+        /// </summary>
+        public List<Dictionary<string, string>> ReadRows(string gid)
+        {
+            var records = ReadSheet(gid) ?? new List<List<string>>();
+            var header = records.Count > 0 ? records[0] : new List<string>();
+            return records.Skip(1)
+                .Select(r => header.Select((label, i) => (label, value: Cell(r, i))).Where(c => c.value.Length > 0).ToDictionary(c => c.label, c => c.value))
+                .Where(r => r.Count > 0)
+                .ToList();
+        }
+
+        private List<List<string>> ReadSheet(string gid)
+        {
+            if (gid.Any(ch => !char.IsAsciiLetterOrDigit(ch) && ch != '-' && ch != '_'))
+                return null;
+            var file = Path.Combine(folder, gid + ".csv");
+            return File.Exists(file) ? ReadCsv(File.ReadAllText(file)) : null;
         }
 
         private static string ToJson(List<string> header, List<List<string>> rows)

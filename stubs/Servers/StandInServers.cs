@@ -1,5 +1,6 @@
 // Stand-in for the outside servers the app calls over HTTP, on one loopback port: the Google
-// Sheets gviz endpoint (GvizSheets) and the company website (CompanySite). Settings, from the
+// Sheets gviz endpoint (GvizSheets), the company website (CompanySite), the sign-in server
+// (SignIn) and the tracking and push-registration API (TrackingApi). Settings, from the
 // arguments or the environment: "urls" (default http://127.0.0.1:5080) and "data", the folder
 // holding sheets/{gid}.csv (default: the data folder beside the program).
 using Microsoft.AspNetCore.Builder;
@@ -40,6 +41,11 @@ namespace Servers
                     ? Results.NotFound($"No sheet with gid {gid}")
                     : Results.Text(response, "application/javascript; charset=utf-8");
             });
+
+            // The sign-in server (the app's account URL) and the tracking API (its API URL), the
+            // API seeded from the same workbook.
+            SignIn.Map(app);
+            TrackingApi.Map(app, sheets);
 
             // Company website: the terms and conditions, served at any path ending in .pdf
             // (the app's URL is {VALROREN_COMPANY_URL}/terms-and-conditions.pdf).

@@ -19,7 +19,7 @@ namespace Xamarin.Forms.Platform.Headless
         static Screen screen;
 
         /// <summary>Sets up the platform once (later calls do nothing): the main thread, Device.PlatformServices,
-        /// Device.Info (a phone), ISystemResourcesProvider in DependencyService, and the dialogs.</summary>
+        /// Device.Info (a phone), ISystemResourcesProvider and the Properties store in DependencyService, and the dialogs.</summary>
         public static void Init()
         {
             lock (gate)
@@ -33,6 +33,7 @@ namespace Xamarin.Forms.Platform.Headless
                 Device.SetFlowDirection(FlowDirection.LeftToRight);
                 Device.SetFlags(Array.Empty<string>());
                 DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+                DependencyService.Register<IDeserializer, PropertyStore>();
                 Dialogs.Subscribe(mainLoop);
                 loop = mainLoop;
             }
@@ -137,6 +138,9 @@ namespace Xamarin.Forms.Platform.Headless
             lock (errors) errors.Clear();
             AnswerAlert = null;
         }
+
+        /// <summary>A clean phone: forgets the Application.Properties the apps saved.</summary>
+        public static void ClearStoredProperties() => PropertyStore.Clear();
 
         internal static void Print(string line)
         {

@@ -1,0 +1,56 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Galdelin.Valroren.Pro.Core;
+using Galdelin.Valroren.Pro.Core.Clients;
+using Xunit;
+
+namespace Galdelin.Valroren.Pro.Tests
+{
+    /// <summary>
+    /// DemoClient's rides and dashboard over the small workbook: unit 0 has rides 1 to 25 in sheet
+    /// order, the other units none.
+    /// </summary>
+    [Collection(RuleTestsApp.Name)]
+    public class DemoClientRuleTests
+    {
+        private readonly DemoClient demo = new DemoClient(App.Logger);
+
+        [Fact]
+        public async Task GetRides_GivesTheUnitsRidesInPagesCountedFromOne()
+        {
+            Assert.Equal(Enumerable.Range(1, 20), (await demo.GetRides(0, 20, 1)).Select(r => r.Id));
+            Assert.Equal(Enumerable.Range(21, 5), (await demo.GetRides(0, 20, 2)).Select(r => r.Id));
+            Assert.Empty(await demo.GetRides(1, 20, 1));
+        }
+
+        [Fact]
+        public async Task GetDashboard_OfAUnitWithRides_TotalsItsRides()
+        {
+            await demo.GetRides(0, 20, 1);
+
+            var dashboard = await demo.GetDashboard(0);
+
+            Assert.Null(dashboard.Equipment);
+            Assert.Equal(1027, dashboard.Vehicle.CurrentMilage);
+            Assert.Equal(151, dashboard.Vehicle.YearlyDrivenPrivateKilometers);
+            Assert.Equal("Kerkstraat 4, Amersfoort", dashboard.Vehicle.LastLocation);
+            Assert.Equal("Code0", dashboard.Vehicle.UnitCode);
+        }
+
+        [Theory]
+        [InlineData(3, 1500, 1200, 150)]
+        [InlineData(1, -1, -1, -1)]
+        public async Task GetDashboard_OfAUnitWithoutRides_GivesItsEquipmentFigures(int unitId, double ignition, double operating, double pto)
+        {
+            await demo.GetRides(unitId, 20, 1);
+
+            var dashboard = await demo.GetDashboard(unitId);
+
+            Assert.Null(dashboard.Vehicle);
+            Assert.Equal(ignition, dashboard.Equipment.CurrentIgnitionTime);
+            Assert.Equal(operating, dashboard.Equipment.CurrentOperatingTime);
+            Assert.Equal(pto, dashboard.Equipment.CurrentPtoOperatingTime);
+            Assert.Equal($"Code{unitId}", dashboard.Equipment.UnitCode);
+        }
+    }
+}

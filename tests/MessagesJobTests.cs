@@ -1,0 +1,66 @@
+using System.Linq;
+using Galdelin.Valroren.Pro.Core;
+using Galdelin.Valroren.Pro.Core.Models;
+using Galdelin.Valroren.Pro.Core.Pages;
+using Galdelin.Valroren.Pro.Core.ViewModels;
+using Galdelin.Valroren.Pro.Core.Views;
+using Xunit;
+
+namespace Galdelin.Valroren.Pro.Tests
+{
+    /// <summary>
+    /// Job 11: the Messages tab in Demo mode, with messages sent by the tester tools.
+    /// </summary>
+    public class MessagesJobTests
+    {
+        [Fact]
+        public void Messages_ListSearchMarkReadOpenDeleteAndLoadMore()
+        {
+            var app = Ui.LoginDemo();
+            JobSteps.WaitForUnits(app);
+            var tools = JobSteps.OpenTesterTools(app);
+            Ui.Execute(tools.SendMessageNotificationCommand);
+            AppSession.WaitUntil(() => App.Messages?.Count == 1 && tools.CanSendNotification);
+            Ui.Execute(tools.SendPzNotificationCommand);
+            AppSession.WaitUntil(() => App.Messages?.Count == 2 && tools.CanSendNotification);
+
+            var view = JobSteps.OpenTab<MessageListView>(app);
+            var list = view.ViewModel;
+            AppSession.WaitUntil(() => list.FilteredMessages?.Count == 2 && view.BadgeCount == 2);
+            Message plain = Ui.Get(() => list.Messages.Single(m => m.Title == "Message"));
+            Message pz = Ui.Get(() => list.Messages.Single(m => m.Title == "PriveZakelijk"));
+
+            Ui.Run(() => list.SearchText = "business");
+            Assert.Equal(new[] { pz }, Ui.Get(() => list.FilteredMessages.ToList()));
+            Ui.Run(() => list.SearchText = "");
+            Assert.Equal(2, Ui.Get(() => list.FilteredMessages.Count));
+
+            Ui.Execute(list.SetMessageReadCommand, plain);
+            AppSession.WaitUntil(() => plain.IsRead && view.BadgeCount == 1);
+
+            // A message without a unit opens its details page.
+            Ui.Run(() => _ = list.SetSelectedMessage(plain));
+            AppSession.WaitUntil(() => app.ActivePage is MessageDetailsPage);
+            var page = (MessageDetailsPage)Ui.Get(() => app.ActivePage);
+            Assert.Equal("Message", page.ViewModel.PageTitle);
+            Assert.Equal(1, view.BadgeCount);
+            Ui.Execute(page.ViewModel.ClosePageCommand);
+            AppSession.WaitUntil(() => app.ActivePage is CustomTabPage);
+
+            // An action-1 message opens its unit and is marked read.
+            Ui.Run(() => _ = list.SetSelectedMessage(pz));
+            AppSession.WaitUntil(() => app.ActivePage is UnitDetailsPage);
+            var unit = ((UnitDetailsPage)Ui.Get(() => app.ActivePage)).ViewModel;
+            AppSession.WaitUntil(() => unit.PageTitle == "Audi 0" && pz.IsRead && view.BadgeCount == 0);
+            Ui.Execute(unit.ClosePageCommand);
+            AppSession.WaitUntil(() => app.ActivePage is CustomTabPage);
+
+            Ui.Execute(list.DeleteMessageCommand, plain);
+            AppSession.WaitUntil(() => list.FilteredMessages.Count == 1 && !list.IsBusy);
+
+            Ui.Execute(list.LoadMoreCommand);
+            AppSession.WaitUntil(() => !list.IsLoadingMore);
+            Assert.Equal(new[] { pz }, Ui.Get(() => list.FilteredMessages.ToList()));
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Linq;
+using Galdelin.Valroren.Pro.Core;
+using Galdelin.Valroren.Pro.Core.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms.Platform.Headless;
+using Xunit;
+
+namespace Galdelin.Valroren.Pro.Tests
+{
+    /// <summary>
+    /// Job 19: the tester tools behind 8 taps on the Settings version label, in Demo mode.
+    /// </summary>
+    public class TesterToolsJobTests
+    {
+        [Fact]
+        public void TesterTools_RunTheMaintenanceGroupToItsSummary_ThenTheAppShowsItsAlertsAgain()
+        {
+            var app = Ui.LoginDemo();
+            var tools = JobSteps.OpenTesterTools(app);
+
+            Ui.Execute(tools.RunMaintenanceTestsCommand);
+
+            var summary = JobSteps.WaitForAlert("Tests Succeeded", seconds: 60);
+            Assert.StartsWith("All app tests succeeded.", summary.Message);
+            AppSession.WaitUntil(() => app.ActivePage is Galdelin.Valroren.Pro.Core.Pages.CustomTabPage && !App.IsRunningTests);
+
+            // The logging tools: copy the session, then clear the log.
+            var shown = Platform.Alerts.Count;
+            Ui.Execute(tools.CopyLogSessionCommand);
+            JobSteps.WaitForAlert("Copy session Id", after: shown);
+            Assert.Equal(tools.LogSession, Clipboard.GetTextAsync().Result);
+            Ui.Execute(tools.ClearLoggingCommand);
+            Assert.False(tools.HasLogging);
+
+            Ui.Execute(tools.ToggleAppModeVisibilityCommand);
+            Assert.True(App.AppViewModel.IsAppModeHidden);
+            Ui.Execute(tools.ToggleAppModeVisibilityCommand);
+        }
+    }
+}
