@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Core.Helpers;
+using Galdelin.Valroren.Pro.Core.ViewModels;
 using Galdelin.Valroren.Pro.Host;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Headless;
@@ -27,6 +30,7 @@ namespace Galdelin.Valroren.Pro.Tests
             Platform.Reset();
             Platform.Output = null;
             onCleanPhone?.Invoke();
+            WaitUntilPreviousAppIsQuiet();
             Ui.Run(ForgetPreviousApp);
             return Head.StartApp();
         }
@@ -38,8 +42,24 @@ namespace Galdelin.Valroren.Pro.Tests
         {
             Platform.Reset();
             Platform.Output = null;
+            WaitUntilPreviousAppIsQuiet();
             Ui.Run(ForgetPreviousApp);
             return Head.StartApp();
+        }
+
+        /// <summary>
+        /// A closed app's unit loads (the map's load after login takes ~15 s in Demo mode) would go
+        /// on writing App's statics (UnitsRetrieved throttles the next app's load for 30 s, the
+        /// units' IsSelected, notifications through the next app's data service): wait until the
+        /// previous app's unit view models have finished loading before forgetting it.
+        /// </summary>
+        private static void WaitUntilPreviousAppIsQuiet()
+        {
+            var loading = typeof(BaseUnitViewModel).GetField("isloadingUnits", BindingFlags.NonPublic | BindingFlags.Instance);
+            var viewModels = Ui.Get(() => App.Instance?.TabsPage?.Children
+                .Select(c => c.GetType().GetProperty("ViewModel")?.GetValue(c))
+                .OfType<BaseUnitViewModel>().ToList() ?? new List<BaseUnitViewModel>());
+            WaitUntil(() => viewModels.All(vm => !(bool)loading.GetValue(vm)), 30);
         }
 
         /// <summary>

@@ -98,6 +98,10 @@ namespace Galdelin.Valroren.Pro.Tests
         /// <summary>The units overlay: opens the group and taps the unit, then closes.</summary>
         static void SelectUnit(GeofenceDetailsViewModel details, string group, string unitName)
         {
+            // The map's load after login (~15 s in Demo mode) ends by re-applying its filter to the
+            // units' IsSelected, which the overlay's checkboxes share: wait until the map shows its units.
+            var home = Ui.Get(() => App.Instance.TabsPage.Children.OfType<HomeView>().Single().ViewModel);
+            AppSession.WaitUntil(() => home.GroupedUnits.Count > 0 && !home.IsBusy, 30);
             Ui.Execute(details.ToggleSelectUnitsCommand);
             AppSession.WaitUntil(() => details.GroupedUnits?.Any(u => u.IsGroup && u.UnitName == group) == true);
             // Taps are ignored while the units load.
@@ -107,7 +111,9 @@ namespace Galdelin.Valroren.Pro.Tests
             var unit = Ui.Get(() => details.GroupedUnits.First(u => u.UnitName == unitName));
             var selected = unit.IsSelected;
             Ui.Run(() => details.SelectedGeofenceUnit = unit);
-            AppSession.WaitUntil(() => unit.IsSelected != selected);
+            // The tap's effect: the checkbox and the geofence's units follow it.
+            AppSession.WaitUntil(() => unit.IsSelected != selected
+                && details.SelectedGeofence.EventNotifications.Any(n => n.UnitCode == unit.UnitCode) != selected);
             Ui.Execute(details.ToggleSelectUnitsCommand);
         }
     }
