@@ -38,9 +38,9 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Theory]
-        [InlineData(3, 1500, 1200, 150)]
-        [InlineData(1, -1, -1, -1)]
-        public async Task GetDashboard_OfAUnitWithoutRides_GivesItsEquipmentFigures(int unitId, double ignition, double operating, double pto)
+        [InlineData(3, "Code3", 1500, 1200, 150)]
+        [InlineData(1, "1001", -1, -1, -1)]
+        public async Task GetDashboard_OfAUnitWithoutRides_GivesItsEquipmentFigures(int unitId, string unitCode, double ignition, double operating, double pto)
         {
             await demo.GetRides(unitId, 20, 1);
 
@@ -50,7 +50,7 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.Equal(ignition, dashboard.Equipment.CurrentIgnitionTime);
             Assert.Equal(operating, dashboard.Equipment.CurrentOperatingTime);
             Assert.Equal(pto, dashboard.Equipment.CurrentPtoOperatingTime);
-            Assert.Equal($"Code{unitId}", dashboard.Equipment.UnitCode);
+            Assert.Equal(unitCode, dashboard.Equipment.UnitCode);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Galdelin.Valroren.Pro.Core;
 using Plugin.BLE;
 using Xamarin.Essentials;
@@ -55,13 +54,12 @@ namespace Galdelin.Valroren.Pro.Tests
         {
             CrossBluetoothLE.Reset();
             var app = Ui.LoginDemo();
-            JobSteps.WaitForUnits(app);
-            // The box takes the unit code as a number, as the tracking server gives it; the demo
-            // workbook's codes ("Code1") are not numbers, so the demo server answers one here.
-            Ui.Run(() => JobSteps.DemoServer.TestUnits.Single(u => u.Id == 1).UnitCode = "1001");
+            // The box takes the unit code as a number: Audi 1's code is 1001.
             var details = JobSteps.OpenUnit(app, "1001");
+            var scan = OnScreen.First<Button>(Ui.Get(() => app.ActivePage), b => b.Command == details.ScanBluetoothCommand);
             Ui.Run(() => details.TabSelected(details.Tab2));
             AppSession.WaitUntil(() => details.IsImmobilizerEnabled && !details.IsImmobilizerBusy);
+            Assert.True(Ui.Get(() => scan.IsVisible));
 
             Ui.Execute(details.DisableImmobilizerCommand);
 
@@ -76,6 +74,10 @@ namespace Galdelin.Valroren.Pro.Tests
             CrossBluetoothLE.Box.WriteResult = false;
             Ui.Execute(details.DisableImmobilizerCommand);
             AppSession.WaitUntil(() => CrossBluetoothLE.Box.Written.Count == 2 && JobSteps.DemoServer.IsImmobilizerEnabled == false);
+
+            // The scan button finds the box again and sends the latest command.
+            OnScreen.Click(scan);
+            AppSession.WaitUntil(() => CrossBluetoothLE.Box.Written.Count == 3);
         }
 
         [Fact]

@@ -180,7 +180,7 @@ namespace Galdelin.Valroren.Pro.Tests
             var shown = OnScreen.Texts(map.Home);
             Assert.Contains("Audi 1", shown);
             Assert.Contains("Kerkstraat 55, Arnhem", shown);
-            Assert.Contains("Code1", shown);
+            Assert.Contains("1001", shown);
 
             map.TapMap();
             AppSession.WaitUntil(() => !map.Vm.IsUnitSelected);

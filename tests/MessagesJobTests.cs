@@ -61,6 +61,28 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(list.LoadMoreCommand);
             AppSession.WaitUntil(() => !list.IsLoadingMore);
             Assert.Equal(new[] { pz }, Ui.Get(() => list.FilteredMessages.ToList()));
+
+            // A message sent after the delete gets an id of its own: reading it lowers the badge.
+            Ui.Execute(tools.SendMessageNotificationCommand);
+            AppSession.WaitUntil(() => App.Messages.Count == 2 && tools.CanSendNotification);
+            Ui.Execute(list.PullToRefreshCommand);
+            AppSession.WaitUntil(() => list.FilteredMessages?.Count == 2 && view.BadgeCount == 1);
+            Message sent = Ui.Get(() => list.Messages.Single(m => !m.IsRead));
+            Assert.NotEqual(pz.Id, sent.Id);
+            Ui.Execute(list.SetMessageReadCommand, sent);
+            AppSession.WaitUntil(() => sent.IsRead && view.BadgeCount == 0);
+
+            // With 23 messages, 21 of them stored from the day before, the first page holds the
+            // 20 newest and load more adds the 3 oldest below them.
+            Ui.Run(() => App.Messages.InsertRange(0, Enumerable.Range(0, 21).Select(i =>
+                new Message { Id = 100 + i, Title = "Earlier", Body = "", Sent = sent.Sent.AddDays(-1).AddMinutes(i), IsRead = true })));
+            var newestFirst = Ui.Get(() => App.Messages.OrderByDescending(m => m.Sent).ToList());
+            Ui.Execute(list.PullToRefreshCommand);
+            AppSession.WaitUntil(() => list.Messages?.Count == 20 && !list.IsRefreshing);
+            Assert.Equal(newestFirst.Take(20), Ui.Get(() => list.Messages.ToList()));
+            Ui.Execute(list.LoadMoreCommand);
+            AppSession.WaitUntil(() => list.Messages.Count == 23 && !list.IsLoadingMore);
+            Assert.Equal(newestFirst, Ui.Get(() => list.Messages.ToList()));
         }
     }
 }

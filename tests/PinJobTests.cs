@@ -22,11 +22,15 @@ namespace Galdelin.Valroren.Pro.Tests
         public void PinSettings_SetChangeAndDisable()
         {
             var app = Ui.LoginDemo();
-            var settings = JobSteps.OpenTab<SettingsView>(app).ViewModel;
-            var setText = settings.PinButtonText;
+            var view = JobSteps.OpenTab<SettingsView>(app);
+            var settings = view.ViewModel;
+            var button = OnScreen.First<Button>(view, b => b.Text == settings.PinButtonText);
+            var toggle = OnScreen.First<Switch>((Element)button.Parent);
+            var setText = Ui.Get(() => button.Text);
 
+            // Straight after the PIN page closes, Settings shows the new state.
             SetPinFromSettings(app, settings, "1234");
-            Assert.Equal("Change PIN", settings.PinButtonText);
+            Assert.Equal(("Change PIN", true), Ui.Get(() => (button.Text, toggle.IsToggled)));
 
             Ui.Execute(settings.PinCommand);
             var page = WaitForPinPage(app, "Please enter your current 4-digit PIN.");
@@ -40,7 +44,7 @@ namespace Galdelin.Valroren.Pro.Tests
 
             Ui.Run(() => settings.IsPinEnabled = false);
             JobSteps.WaitForAlert("Share detailed PIN by e-mail.");
-            AppSession.WaitUntil(() => !LocalStorageHelper.HasPin && settings.PinButtonText == setText);
+            AppSession.WaitUntil(() => !LocalStorageHelper.HasPin && button.Text == setText && !toggle.IsToggled);
         }
 
         [Fact]

@@ -167,6 +167,13 @@ namespace Galdelin.Valroren.Pro.Tests
 
             Assert.Equal(new[] { "My Objects", "Group1" }, Ui.Get(() => home.GroupedUnits.Select(u => u.UnitName).ToArray()));
             Assert.Equal(new[] { "Audi 0", "Audi 1", "Audi 3", "Audi 97", "Audi 98" }, Ui.Get(() => App.Units.Select(u => u.UnitName).ToArray()));
+
+            // The first load creates each unit's CAMP notification, the second finds it (unit 1001 too).
+            var loaded = App.UnitNotificationsRetrieved;
+            Ui.Execute(home.PullToRefreshCommand);
+            AppSession.WaitUntil(() => App.UnitNotificationsRetrieved > loaded && !home.IsBusy, 20);
+            Assert.Single(App.UnitNotifications, n => n.UnitCode == "1001" && n.EventCode == "CAMP");
+            Assert.Contains(App.UnitNotifications, n => n.UnitCode == "1001" && n.EventCode == "GI");
             var details = JobSteps.OpenUnit(app, "Code3");
             Assert.Equal("Industrieweg 7, Houten", Ui.Get(() => details.SelectedUnit.Address));
         }

@@ -26,7 +26,7 @@ namespace Galdelin.Valroren.Pro.Tests
 
             Assert.Equal(new[] { 0, 1, 3, 97, 98 }, units.Select(u => u.Id));
             var audi1 = units.Single(u => u.Id == 1);
-            Assert.Equal("Code1", audi1.UnitCode);
+            Assert.Equal("1001", audi1.UnitCode);
             Assert.Equal(51.95425, audi1.Lat);
             Assert.Equal(272, audi1.Direction);
             Assert.Equal(UnitState.Green, audi1.ActualState);

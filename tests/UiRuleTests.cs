@@ -24,8 +24,8 @@ namespace Galdelin.Valroren.Pro.Tests
     {
         [Theory]
         [InlineData("code 9", "Code97,Code98")]
-        [InlineData("AUDI 1", "Code1")]
-        [InlineData("group 1", "Code0,Code1,Code3")]
+        [InlineData("AUDI 1", "1001")]
+        [InlineData("group 1", "Code0,1001,Code3")]
         public async Task UnitSearch_IgnoresWhitespaceAndCaseInNameCodeAndGroup(string typed, string expectedCodes)
         {
             await App.LoadUnitsAtOnce();

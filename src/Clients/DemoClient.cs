@@ -228,8 +228,8 @@ namespace Galdelin.Valroren.Pro.Core.Clients
         public async Task<IEnumerable<Message>> GetMessages(int pageSize, int pageIndex)
         {
             await SimulateServerDelay();
-            // Pages are 0-based, as MessageListViewModel asks for them.
-            return App.Messages?.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+            // Pages are 0-based, as MessageListViewModel asks for them, and newest first.
+            return App.Messages?.OrderByDescending(m => m.Sent).Skip(pageIndex * pageSize).Take(pageSize).ToList();
         }
 
         public async Task<Message> SetMessageRead(int id, bool isRead)
@@ -270,13 +270,12 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             }
             else
             {
-                // The new id is the current count, so with three messages the new one gets id 3.
-                // After a deletion this can repeat an id that is still in the list.
-                message.Id = App.Messages.Count;
+                // The new id is one more than the highest, so a deletion never makes it repeat one.
+                message.Id = App.Messages.Select(m => m.Id).DefaultIfEmpty(-1).Max() + 1;
             }
 
             // The id is assigned before the delay and the add after it, so two overlapping calls
-            // can both read the same count and produce equal ids.
+            // can both read the same highest id and produce equal ids.
             await SimulateServerDelay();
             App.Messages.Add(message);
             await App.Instance.UpdateLocalMessages();

@@ -10,6 +10,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
     public partial class CustomTabPage : BasePage
     {
         private bool isSafeAreaSet;
+        private bool hasAppeared;
 
         /// <summary>
         /// Picks the bar that matches App.OfflineMode.
@@ -74,6 +75,11 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             App.Instance.SetActivePage(this);
 
             SetSafeAreaInset();
+
+            // Coming back (after a pushed or modal page closes) the current view appears again.
+            if (hasAppeared)
+                ((BaseView)CurrentView).OnAppearing();
+            hasAppeared = true;
 
             // The bottom padding is applied once, and only on devices that report an unsafe area.
             // It is the inset plus 10, so an inset of 34 gives 44.

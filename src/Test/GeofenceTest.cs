@@ -63,7 +63,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             await GotoTab<GeofenceListView>();
 
-            listVm = (GeofenceListViewModel)ActivePage.BindingContext;
+            listVm = (GeofenceListViewModel)App.Instance.ActiveView.BindingContext;
 
             await SelectGeofence(0);
         }

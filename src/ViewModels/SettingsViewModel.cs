@@ -959,6 +959,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
 
 			this.RaisePropertyChanged(nameof(this.IsPinEnabled));
+			this.RaisePropertyChanged(nameof(this.PinButtonText));
         }
 
 		public string FingerPrintTimeText => $"Show pin after {App.ShowPinAfter.TotalSeconds}s";

@@ -397,6 +397,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             if (SelectedUnit.Id != unitId)
                 Rides = null;
             RaisePropertyChanged("SelectedUnit");
+            RaisePropertyChanged(nameof(HasUnitWithBluetooth));
 
             if (Rides is null && SelectedUnit != null)
             {

@@ -291,7 +291,7 @@ namespace Servers
         }
 
         /// <summary>
-        /// The sheet's rows as the API's JSON: numbers, TRUE/FALSE, dd/MM/yyyy HH:mm dates (local
+        /// The sheet's rows as the API's JSON: numbers (unit codes stay text), TRUE/FALSE, dd/MM/yyyy HH:mm dates (local
         /// time) and enum names become numbers, booleans, ISO dates and the enum's numbers.
         /// </summary>
         private static List<JsonObject> Seed(string gid)
@@ -305,7 +305,7 @@ namespace Servers
         {
             if (enumNames.TryGetValue(column, out var names) && Array.FindIndex(names, n => n.Equals(text, StringComparison.OrdinalIgnoreCase)) is var index && index >= 0)
                 return column == "RideType" ? index - 1 : index;
-            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+            if (column != "UnitCode" && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                 return JsonNode.Parse(text);
             if (bool.TryParse(text, out var flag))
                 return flag;
