@@ -71,24 +71,36 @@ namespace Galdelin.Valroren.Pro.Core.Pages
         }
         public void SecretTapped()
         {
+            if (CountSecretTap(ref LastTap, ref NumberOfTaps) is bool opened)
+                SecretOpened?.Invoke(null, opened);
+        }
+
+        /// <summary>
+        /// Counts one tap of the hidden gesture, for a page or a tab's view: true when it opens the
+        /// secret, false for a late tap, null while counting.
+        /// </summary>
+        internal static bool? CountSecretTap(ref DateTime? lastTap, ref byte numberOfTaps)
+        {
             // Each tap must come less than ToleranceInMs after the previous one. The first tap
             // always counts.
-            if (LastTap == null || (DateTime.UtcNow - (DateTime)LastTap).TotalMilliseconds < ToleranceInMs)
+            if (lastTap == null || (DateTime.UtcNow - (DateTime)lastTap).TotalMilliseconds < ToleranceInMs)
             {
-                if (NumberOfTaps == 7)
+                if (numberOfTaps == 7)
                 {
-                    SecretOpened?.Invoke(null, true);
-                    NumberOfTaps = 0;
-                    LastTap = null;
+                    numberOfTaps = 0;
+                    lastTap = null;
+                    return true;
                 }
-                else { NumberOfTaps++; LastTap = DateTime.UtcNow; }
+                numberOfTaps++;
+                lastTap = DateTime.UtcNow;
+                return null;
             }
             else
             {
                 // A late tap reports false and starts a new count at 1.
-                SecretOpened?.Invoke(null, false);
-                NumberOfTaps = 1;
-                LastTap = DateTime.UtcNow;
+                numberOfTaps = 1;
+                lastTap = DateTime.UtcNow;
+                return false;
             }
         }
         public event EventHandler<bool> SecretOpened;

@@ -60,26 +60,13 @@ namespace Galdelin.Valroren.Pro.Core.Views
                 return thickness;
         }
 
+        /// <summary>
+        /// The hidden 8-tap gesture, counted as on BasePage.
+        /// </summary>
         public void SecretTapped()
         {
-            // Each tap must come less than a second after the previous one; the eighth opens the
-            // secret, as on BasePage.
-            if (LastTap == null || (DateTime.UtcNow - (DateTime)LastTap).TotalMilliseconds < 1000)
-            {
-                if (NumberOfTaps == 7)
-                {
-                    SecretOpened?.Invoke(null, true);
-                    NumberOfTaps = 0;
-                    LastTap = null;
-                }
-                else { NumberOfTaps++; LastTap = DateTime.UtcNow; }
-            }
-            else
-            {
-                SecretOpened?.Invoke(null, false);
-                NumberOfTaps = 1;
-                LastTap = DateTime.UtcNow;
-            }
+            if (Pages.BasePage.CountSecretTap(ref LastTap, ref NumberOfTaps) is bool opened)
+                SecretOpened?.Invoke(null, opened);
         }
 
         public event EventHandler<bool> SecretOpened;
