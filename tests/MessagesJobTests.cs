@@ -65,8 +65,9 @@ namespace Galdelin.Valroren.Pro.Tests
             // A message sent after the delete gets an id of its own: reading it lowers the badge.
             Ui.Execute(tools.SendMessageNotificationCommand);
             AppSession.WaitUntil(() => App.Messages.Count == 2 && tools.CanSendNotification);
+            // The send's own refresh may already show both: wait for the list the pull loads again.
             Ui.Execute(list.PullToRefreshCommand);
-            AppSession.WaitUntil(() => list.FilteredMessages?.Count == 2 && view.BadgeCount == 1);
+            AppSession.WaitUntil(() => list.Messages?.Count == 2 && view.BadgeCount == 1);
             Message sent = Ui.Get(() => list.Messages.Single(m => !m.IsRead));
             Assert.NotEqual(pz.Id, sent.Id);
             Ui.Execute(list.SetMessageReadCommand, sent);

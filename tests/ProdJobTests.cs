@@ -189,8 +189,9 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(details.LoadMoreCommand);
             AppSession.WaitUntil(() => details.Rides.Count == 25);
             var ride = Ui.Get(() => details.Rides.First(r => r.Id == 25));
-            Ui.Execute(details.SetPrivateTripCommand, ride);
-            AppSession.WaitUntil(() => !details.IsBusy);
+            // The row closes once the API has answered the save.
+            var row = UnitDetailsJobTests.SwipeAndTap((UnitDetailsPage)Ui.Get(() => app.ActivePage), ride, details.SetPrivateTripCommand);
+            AppSession.WaitUntil(() => !row.IsOpen);
 
             Ui.Execute(details.PullToRefreshCommand);
             AppSession.WaitUntil(() => details.Rides?.FirstOrDefault()?.Id == 25 && details.Rides.First() != ride);
@@ -248,8 +249,11 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(details.ClosePageCommand);
             AppSession.WaitUntil(() => app.ActivePage is CustomTabPage);
 
+            // The row goes before the API is asked; NoResults is raised once the delete has been answered.
+            var deleted = false;
+            list.PropertyChanged += (s, e) => deleted |= e.PropertyName == nameof(list.NoResults);
             Ui.Execute(list.DeleteGeofenceCommand, saved);
-            AppSession.WaitUntil(() => list.FilteredGeofences.Count == 3);
+            AppSession.WaitUntil(() => deleted);
             Ui.Execute(list.PullToRefreshCommand);
             AppSession.WaitUntil(() => !list.IsRefreshing && list.FilteredGeofences?.Count == 3);
             Assert.DoesNotContain("Depot", Ui.Get(() => list.FilteredGeofences.Select(g => g.Name).ToList()));
