@@ -51,7 +51,7 @@ namespace Galdelin.Valroren.Pro.Tests
         /// A closed app's unit loads (the map's load after login takes ~15 s in Demo mode) would go
         /// on writing App's statics (UnitsRetrieved throttles the next app's load for 30 s, the
         /// units' IsSelected, notifications through the next app's data service): wait until the
-        /// previous app's unit view models have finished loading before forgetting it.
+        /// previous app's unit view models have finished loading, then close them, before forgetting it.
         /// </summary>
         private static void WaitUntilPreviousAppIsQuiet()
         {
@@ -60,6 +60,8 @@ namespace Galdelin.Valroren.Pro.Tests
                 .Select(c => c.GetType().GetProperty("ViewModel")?.GetValue(c))
                 .OfType<BaseUnitViewModel>().ToList() ?? new List<BaseUnitViewModel>());
             WaitUntil(() => viewModels.All(vm => !(bool)loading.GetValue(vm)), 30);
+            // The map's re-centre on the loaded units starts a reload; closed, it returns at once.
+            viewModels.ForEach(vm => loading.SetValue(vm, true));
         }
 
         /// <summary>
