@@ -138,9 +138,15 @@ namespace Galdelin.Valroren.Pro.Tests
             var app = LoginProd(() => SignIn.ExpiresIn = 100);
             var token = StoredTokens().access_token;
 
+            // While a refresh runs, requests go out without a token and each 401 counts: the
+            // start-up loads (units and their notifications, messages) end first.
+            var home = app.TabsPage.GetView<HomeView>().ViewModel;
+            var messages = JobSteps.OpenTab<MessageListView>(app).ViewModel;
+            AppSession.WaitUntil(() => home.GroupedUnits.Count > 0 && !home.IsBusy && messages.Messages != null && !messages.IsRefreshing, 20);
+
             // The API refuses the messages: the token is refreshed.
             TrackingApi.UnauthorizedCalls = 1;
-            Ui.Execute(JobSteps.OpenTab<MessageListView>(app).ViewModel.PullToRefreshCommand);
+            Ui.Execute(messages.PullToRefreshCommand);
             AppSession.WaitUntil(() => StoredTokens().access_token != token);
             token = StoredTokens().access_token;
 
