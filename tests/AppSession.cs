@@ -85,7 +85,19 @@ namespace Galdelin.Valroren.Pro.Tests
 
         public static void WaitUntil(Func<bool> condition, int seconds = 10)
         {
-            Assert.True(Platform.WaitUntil(condition, TimeSpan.FromSeconds(seconds)), "timed out");
+            Assert.True(Holds(condition, seconds), "timed out");
         }
+
+        /// <summary>
+        /// Whether the condition holds within the time. The app changes some collections off the
+        /// main thread (the route's pins and line, and what HomeView, MessageListViewModel and
+        /// UnitDetailsPage load in Task.Run): a check that meets one while it changes checks again
+        /// at the next poll.
+        /// </summary>
+        public static bool Holds(Func<bool> condition, int seconds) => Platform.WaitUntil(() =>
+        {
+            try { return condition(); }
+            catch (InvalidOperationException) { return false; }
+        }, TimeSpan.FromSeconds(seconds));
     }
 }

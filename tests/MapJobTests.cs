@@ -83,7 +83,7 @@ namespace Galdelin.Valroren.Pro.Tests
                 {
                     Ui.Execute(Vm.ToggleFilterUnitsCommand);
                 }
-                if (Platform.WaitUntil(() => Vm.GroupedUnits.All(u => u.IsGroup) && Home.Map.Pins.Count == 0 && Vm.IsFilteringUnits, TimeSpan.FromSeconds(2)) || attempt == 3)
+                if (AppSession.Holds(() => Vm.GroupedUnits.All(u => u.IsGroup) && Home.Map.Pins.Count == 0 && Vm.IsFilteringUnits, 2) || attempt == 3)
                 {
                     break;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Core.Controls;
@@ -19,7 +20,18 @@ namespace Galdelin.Valroren.Pro.Tests
     {
         public static void Run(Action action) => Platform.InvokeAsync(action).GetAwaiter().GetResult();
 
-        public static T Get<T>(Func<T> read) => Platform.InvokeAsync(read).GetAwaiter().GetResult();
+        /// <summary>
+        /// Reads on the main thread. A read that meets a collection while the app changes it off
+        /// the main thread (see AppSession.Holds) is read again; one that keeps failing throws.
+        /// </summary>
+        public static T Get<T>(Func<T> read)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try { return Platform.InvokeAsync(read).GetAwaiter().GetResult(); }
+                catch (InvalidOperationException) when (attempt < 5) { Thread.Sleep(20); }
+            }
+        }
 
         public static void Tap(View view, int times = 1) => Run(() =>
         {
