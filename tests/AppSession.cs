@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
@@ -22,6 +21,8 @@ namespace Galdelin.Valroren.Pro.Tests
     /// </summary>
     public static class AppSession
     {
+        private static readonly FieldInfo OfflineModeHandlers = typeof(App).GetField(nameof(App.ChangeOfflineMode), BindingFlags.NonPublic | BindingFlags.Static);
+
         public static App Start(Action onCleanPhone = null)
         {
             Head.StartServers(Path.Combine(AppContext.BaseDirectory, "TestData")).GetAwaiter().GetResult();
@@ -52,13 +53,16 @@ namespace Galdelin.Valroren.Pro.Tests
         /// on writing App's statics (UnitsRetrieved throttles the next app's load for 30 s, the
         /// units' IsSelected, notifications through the next app's data service): wait until the
         /// previous app's unit view models have finished loading, then close them, before forgetting it.
+        /// A logout drops the tabs but not their loads: the maps of dropped tabs are found through
+        /// App.ChangeOfflineMode, which each map's view model listens to.
         /// </summary>
         private static void WaitUntilPreviousAppIsQuiet()
         {
             var loading = typeof(BaseUnitViewModel).GetField("isloadingUnits", BindingFlags.NonPublic | BindingFlags.Instance);
-            var viewModels = Ui.Get(() => App.Instance?.TabsPage?.Children
-                .Select(c => c.GetType().GetProperty("ViewModel")?.GetValue(c))
-                .OfType<BaseUnitViewModel>().ToList() ?? new List<BaseUnitViewModel>());
+            var viewModels = Ui.Get(() => (App.Instance?.TabsPage?.Children
+                .Select(c => c.GetType().GetProperty("ViewModel")?.GetValue(c)) ?? Enumerable.Empty<object>())
+                .Concat(OfflineModeHandlers.GetValue(null) is Delegate handlers ? handlers.GetInvocationList().Select(h => h.Target) : Enumerable.Empty<object>())
+                .OfType<BaseUnitViewModel>().Distinct().ToList());
             WaitUntil(() => viewModels.All(vm => !(bool)loading.GetValue(vm)), 30);
             // The map's re-centre on the loaded units starts a reload; closed, it returns at once.
             viewModels.ForEach(vm => loading.SetValue(vm, true));
@@ -67,12 +71,14 @@ namespace Galdelin.Valroren.Pro.Tests
         /// <summary>
         /// A new process starts without the statics a previous App left: its data service (the
         /// next App builds it, and the authentication and push services, for its mode), the mode
-        /// shown, the user, the request token, and the units and messages it loaded and when.
+        /// shown, the view models listening for offline mode, the user, the request token, and the
+        /// units and messages it loaded and when.
         /// </summary>
         private static void ForgetPreviousApp()
         {
             typeof(App).GetField("DataService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(App).GetField("appViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            OfflineModeHandlers.SetValue(null, null);
             App.UserName = null;
             RequestHelper.AccessToken = null;
             App.Units = null;
