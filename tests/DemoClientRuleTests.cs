@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Core.Clients;
+using Galdelin.Valroren.Pro.Core.Models;
 using Xunit;
 
 namespace Galdelin.Valroren.Pro.Tests
@@ -51,6 +52,26 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.Equal(operating, dashboard.Equipment.CurrentOperatingTime);
             Assert.Equal(pto, dashboard.Equipment.CurrentPtoOperatingTime);
             Assert.Equal(unitCode, dashboard.Equipment.UnitCode);
+        }
+
+        [Fact]
+        public async Task GetDashboard_AfterTheRidesOfAnotherUnit_GivesTheAskedUnitsOwnFigures()
+        {
+            await demo.GetRides(0, 20, 1);
+            Assert.Null((await demo.GetDashboard(1)).Vehicle);
+
+            await demo.GetRides(1, 20, 1);
+            Assert.Equal(1027, (await demo.GetDashboard(0)).Vehicle.CurrentMilage);
+        }
+
+        [Fact]
+        public async Task SaveGeofence_BeforeTheGeofencesAreLoaded_AddsItToTheStoredOnes()
+        {
+            var geofence = new Geofence { Id = 4, Name = "Depot" };
+
+            Assert.Same(geofence, await demo.SaveGeofence(geofence));
+
+            Assert.Equal(new[] { 1, 2, 3, 4 }, (await demo.GetGeofences()).Select(g => g.Id));
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Galdelin.Valroren.Pro.Tests
         public void Settings_LanguageContactLinksTermsAndLogout()
         {
             var app = Ui.LoginDemo();
+            JobSteps.WaitForUnits(app);
+            AppSession.WaitUntil(() => LocalStorageHelper.Units.Count > 0);
             var settings = JobSteps.OpenTab<SettingsView>(app).ViewModel;
             var home = Ui.Get(() => app.TabsPage.GetView<HomeView>());
             var awayModeLabel = Ui.Get(() => Descendants(home).OfType<Label>().Single(l => l.Text == "Carsharing mode"));
@@ -42,6 +44,7 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(settings.LogoutCommand);
             JobSteps.WaitForAlert("Logout");
             AppSession.WaitUntil(() => app.ActivePage is LoginPage, 15);
+            Assert.Empty(LocalStorageHelper.Units);
             Assert.False(App.IsLoggedIn);
             Assert.Equal(AppMode.Demo, app.Mode);
             Assert.Equal(AppMode.Demo, LocalStorageHelper.AppMode);

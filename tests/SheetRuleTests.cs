@@ -56,6 +56,19 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Fact]
+        public void ConvertRowToType_KeepsARowWhoseNumberAndEnumCellsHaveNoValue()
+        {
+            var table = new Table { cols = new[] { new Col { id = "A", label = "Id" }, new Col { id = "B", label = "UnitId" }, new Col { id = "C", label = "RideType" } } };
+            var row = new Row { c = new[] { new C { v = 5.0 }, new C(), new C() } };
+
+            var ride = sheets.ConvertRowToType<Ride>(row, table, 0);
+
+            Assert.Equal(5, ride.Id);
+            Assert.Equal(0, ride.UnitId);
+            Assert.Equal(default, ride.RideType);
+        }
+
+        [Fact]
         public async Task GetItems_GivesAnEmptyListWhenTheSheetCannotBeFetched()
         {
             Assert.Empty(await sheets.GetItems<Unit>(Workbook, "404"));

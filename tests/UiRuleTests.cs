@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.Converters;
+using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Models;
 using Galdelin.Valroren.Pro.Core.ViewModels;
@@ -22,6 +23,15 @@ namespace Galdelin.Valroren.Pro.Tests
     [Collection(RuleTestsApp.Name)]
     public class UiRuleTests
     {
+        [Fact]
+        public void MapZoom_OfUnitsAtOnePlace_IsNoDistanceApart()
+        {
+            var position = new Xamarin.Forms.Maps.Position(52.6, 5.0);
+
+            Assert.Equal(0, GeoHelper.MaxDistance(new[] { position, position }));
+            Assert.Equal(0, GeoHelper.DistanceTo(position, position, UnitOfLength.Kilometers));
+        }
+
         [Theory]
         [InlineData("code 9", "Code97,Code98")]
         [InlineData("AUDI 1", "1001")]

@@ -90,13 +90,13 @@ namespace Galdelin.Valroren.Pro.Core.Clients
         {
             const string gid = "860766102";
             var rids = await gsService.GetItems<Ride>(workbook, gid);
-            // Caches only the rides of the last requested unit. SetRideType and GetDashboard read
-            // this field, so they see whichever unit GetRides fetched most recently.
-            this.Rides = rids?.Where(b => b.UnitId == unitId);
+            // Caches the rides of every unit from the last fetch. SetRideType and GetDashboard read
+            // this field, and GetDashboard picks the requested unit's rides from it.
+            this.Rides = rids;
 
             // Pages are 1-based: pageIndex 2 with pageSize 20 skips 20 rows and takes rows 21 to
             // 40. A pageIndex of 0 gives a negative skip, which Skip treats as none.
-            return this.Rides?.Skip((pageIndex - 1) * pageSize).Take(pageSize);
+            return this.Rides?.Where(b => b.UnitId == unitId).Skip((pageIndex - 1) * pageSize).Take(pageSize);
         }
 
         public async Task<bool> SetRideType(
@@ -128,6 +128,7 @@ namespace Galdelin.Valroren.Pro.Core.Clients
                 return null;
             }
             var unit = await this.GetUnit(unitId);
+            var rides = this.Rides.Where(b => b.UnitId == unitId);
             double privateCounter = 0;
             double totalCounter = 0;
             string lastLocation = unit.Address;
@@ -136,13 +137,13 @@ namespace Galdelin.Valroren.Pro.Core.Clients
 
             // Any unit with cached rides gets a vehicle dashboard. Units without rides fall
             // through to the fixed equipment figures below, matched on unit ids 3 and 4.
-            if(this.Rides?.Any() == true)
+            if(rides.Any())
             {
-                privateCounter = this.Rides?.Where(b=>b.RideType == RideType.Private).Sum(b => b.Distance) ?? 0;
-                totalCounter = this.Rides?.Sum(b => b.Distance) ?? 0;
+                privateCounter = rides.Where(b=>b.RideType == RideType.Private).Sum(b => b.Distance);
+                totalCounter = rides.Sum(b => b.Distance);
                 // Last assumes the sheet lists rides in chronological order, so the final row
                 // holds the latest stop.
-                lastLocation = this.Rides?.Last().StopAddress;
+                lastLocation = rides.Last().StopAddress;
                 result.Vehicle = new Vehicle
                 {
                     CurrentMilage = totalCounter,
@@ -318,8 +319,9 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             // Imitates a server that geocodes the geofence and returns a new address.
             geofence.Address = "Updated Address " + geofence.Name;
             // Contains compares references unless Geofence overrides equality, so an edited copy
-            // of a stored geofence would be added again rather than replacing it.
-            if (Geofences?.Contains(geofence) != true)
+            // of a stored geofence would be added again rather than replacing it. Before the first
+            // GetGeofences, or after ResetTestData, the stored geofences are loaded first.
+            if (!(Geofences ?? await GetGeofences()).Contains(geofence))
             {
                 Geofences.Add(geofence);
             }
@@ -332,7 +334,7 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             await SimulateServerDelay();
 
             // Deleting an unknown id still reports success, which matches an idempotent delete.
-            var item = Geofences.FirstOrDefault(b => b.Id == geofenceId);
+            var item = (Geofences ?? await GetGeofences()).FirstOrDefault(b => b.Id == geofenceId);
             if (item != null)
             {
                 Geofences.Remove(item);
@@ -343,10 +345,15 @@ namespace Galdelin.Valroren.Pro.Core.Clients
 
         public async Task<bool> DeleteEventNotifications(int[] eventNotificationIds)
         {
+            if (EventNotifications == null)
+            {
+                await GetGeofences();
+            }
+
             foreach (var id in eventNotificationIds)
             {
-                // First throws when an id is not in the list, so every id passed in must exist.
-                EventNotifications.Remove(EventNotifications.First(b => b.Id == id));
+                // An id that is not in the list is already gone, so it is skipped.
+                EventNotifications.Remove(EventNotifications.FirstOrDefault(b => b.Id == id));
             }
             await SimulateServerDelay();
 

@@ -87,36 +87,36 @@ namespace Galdelin.Valroren.Pro.Core.Clients
                         else if (p.PropertyType == typeof(int))
                         {
                             //value in google sheet
-                            if (int.TryParse(obj.ToString(), out int result))
+                            if (int.TryParse(obj?.ToString(), out int result))
                             {
                                 p.SetValue(converted, result);
                             }
                         }
                         else if (p.PropertyType == typeof(int[]))
                         {
-                            var result = obj.ToString().Split(',').Select(int.Parse).ToArray();
+                            var result = obj?.ToString().Split(',').Select(int.Parse).ToArray();
                             //value in google sheet
                             p.SetValue(converted, result);
                         }
                         else if (p.PropertyType == typeof(UnitState))
                         {
                             //value in google sheet
-                            p.SetValue(converted, obj.ToString().ToEnum<UnitState>());
+                            p.SetValue(converted, (obj?.ToString()).ToEnum<UnitState>());
                         }
                         else if (p.PropertyType == typeof(UnitType))
                         {
                             //value in google sheet
-                            p.SetValue(converted, obj.ToString().ToEnum<UnitType>());
+                            p.SetValue(converted, (obj?.ToString()).ToEnum<UnitType>());
                         }
                         else if (p.PropertyType == typeof(RideType))
                         {
                             //value in google sheet
-                            p.SetValue(converted, obj.ToString().ToEnum<RideType>());
+                            p.SetValue(converted, (obj?.ToString()).ToEnum<RideType>());
                         }
                         else if (p.PropertyType == typeof(UsageType))
                         {
                             //value in google sheet
-                            p.SetValue(converted, obj.ToString().ToEnum<UsageType>());
+                            p.SetValue(converted, (obj?.ToString()).ToEnum<UsageType>());
                         }
                         else
                         {

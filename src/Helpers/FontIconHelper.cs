@@ -75,11 +75,11 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
     	        break;
     	    }
     	    
-    		// Only the platform strings "ios", "android" and "windows" get a value, and they are
-    		// matched after lowering, so "iOS" and "Android" both match. Any other platform string
-    		// falls to the default branch and gets an empty string rather than an exception. A
-    		// caller that binds the result straight into a FontFamily on such a platform gets an
-    		// empty family name.
+    		// Only the platform strings "ios", "android", "uwp" and "windows" get a value, and they
+    		// are matched after lowering, so "iOS", "Android" and "UWP" all match. Any other
+    		// platform string falls to the default branch and gets an empty string rather than an
+    		// exception. A caller that binds the result straight into a FontFamily on such a
+    		// platform gets an empty family name.
     		switch (platform.ToLower())
     		{
 				case "ios":
@@ -94,6 +94,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
 					// the family name must both match the bundled asset and the family name stored
 					// inside it, or the glyphs will not render.
 					return fileName + "#" + fontFamily;
+				case "uwp":
 				case "windows":
 					// Windows form puts the asset folder in front of the Android form. For
 					// IconFont.FontAwesome47 this gives
@@ -118,19 +119,19 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
     		// order, and the FontAwesome47 entries come before the FontAwesome5FreeRegular400
     		// ones. So a name found in both, such as "bell" or "user", returns the FontAwesome47
     		// glyph. A name repeated within one list, such as the two "bell" entries in
-    		// FontAwesome47, returns the earlier one. Names are compared after ToLower on both
-    		// sides, so "AngleRight" and "angleright" match. Spaces and hyphens are not treated as
-    		// equal: "address-card" finds only the FontAwesome5FreeRegular400 entry, because
+    		// FontAwesome47, returns the earlier one. Names are compared after ToLowerInvariant on
+    		// both sides, whatever the device culture, so "AngleRight" and "angleright" match.
+    		// Spaces and hyphens are not treated as equal: "address-card" finds only the FontAwesome5FreeRegular400 entry, because
     		// FontAwesome47 spells it "address card". A null iconName throws inside the lambda,
     		// since the list is never empty. An unknown name returns null.
     		if (iconFont == IconFont.Any)
-    			return FontIcons.FirstOrDefault(x => x.IconName.ToLower() == iconName.ToLower());
+    			return FontIcons.FirstOrDefault(x => x.IconName.ToLowerInvariant() == iconName.ToLowerInvariant());
     		// With a specific font, only that font's entries are considered, and the same
     		// case-folded, first-match rule applies. A font with no entries here, such as
     		// FontAwesome5FreeSolid900, always gives null. The search is a linear scan over the
     		// combined list on every call.
     		return
-    			FontIcons.FirstOrDefault(x => x.IconFont == iconFont && x.IconName.ToLower() == iconName.ToLower());
+    			FontIcons.FirstOrDefault(x => x.IconFont == iconFont && x.IconName.ToLowerInvariant() == iconName.ToLowerInvariant());
     	}
 		
 		

@@ -39,9 +39,9 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
               Math.Sin(baseRad) * Math.Sin(targetRad) +
               Math.Cos(baseRad) * Math.Cos(targetRad) * Math.Cos(thetaRad);
 
-            // Rounding can push the cosine just past 1 for identical or very close points, and
-            // then Acos returns NaN.
-            tmpDist = Math.Acos(tmpDist);
+            // Rounding can push the cosine just past 1 for identical or very close points, so it
+            // is capped at 1 before Acos, which would return NaN past it.
+            tmpDist = Math.Acos(Math.Min(tmpDist, 1));
             tmpDist = tmpDist * DegreesInHalfCircle / Math.PI;
             tmpDist = tmpDist * NauticalMilesPerDegree * MilesPerNauticalMile;
             return unitOfLength.ConvertFromMiles(tmpDist);

@@ -221,9 +221,10 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
             Preferences.Clear();
             Preferences.Set(SessionKey, sessionGuid);
             Preferences.Set(SessionNumberKey, sessionNumber);
-            // Dropping the cached list makes the next read of InFilterUnits reload from the now
-            // cleared preferences.
+            // Dropping the cached lists makes the next reads of InFilterUnits and Units reload from
+            // the now cleared preferences.
             inFilterUnits = null;
+            units = null;
         }
 
         /// <summary>

@@ -73,6 +73,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
                 {
                     await HandleWebException(webException, requestUrl);
                 }
+                webException.Response?.Dispose();
                 App.Logger.Log(LogType.WebException, "RequestHelper/ExecuteGetRequest/WebException" + method, $"requestUrl:{requestUrl}, ex: {webException}", webException);
                 return null;
             }
@@ -135,6 +136,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
                 {
                     await HandleWebException(webEx, requestUrl);
                 }
+                webEx.Response?.Dispose();
                 App.Logger.Log(LogType.WebException, "RequestHelper/ExecutePostRequest/WebException", $"requestUrl:{requestUrl}, method:{method}, ex: {webEx}", webEx);
                 return null;
             }

@@ -193,6 +193,12 @@ namespace Galdelin.Valroren.Pro.Core.Services
                 string code = authResult.Properties["code"];
 
                 tokens = await RetrieveAccessToken(code, _tokenUrl, _clientId, "galdelinscheme://");
+                // A failed exchange keeps the stored tokens and reports Exception.
+                if (tokens?.access_token == null)
+                {
+                    return AuthenticationResult.Exception;
+                }
+
                 await LocalStorageHelper.SaveTokens(tokens);
                 RequestHelper.AccessToken = tokens.access_token;
                 GetUserData(tokens);
@@ -295,8 +301,8 @@ namespace Galdelin.Valroren.Pro.Core.Services
                 formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("client_id", clientId));
                 formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("code_verifier", codeVerifier));
 
-                // Returns null when the post or the parse throws; Authenticate then fails on
-                // tokens.access_token and reports Exception.
+                // Returns null when the post or the parse throws; Authenticate then reports
+                // Exception without saving anything.
                 return JsonConvert.DeserializeObject<AccessTokenResult>(await RequestHelper.Post(tokenUrl, formContent));
             }
             catch (Exception e)

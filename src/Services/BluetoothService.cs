@@ -104,7 +104,8 @@ namespace Galdelin.Valroren.Pro.Core.Services
         /// </summary>
         public async Task DisconnectDevice()
         {
-            await _bleAdapter.DisconnectDeviceAsync(Device);
+            if (Device != null)
+                await _bleAdapter.DisconnectDeviceAsync(Device);
         }
 
         /// <summary>
