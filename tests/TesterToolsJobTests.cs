@@ -1,5 +1,6 @@
 using System.Linq;
 using Galdelin.Valroren.Pro.Core;
+using Galdelin.Valroren.Pro.Core.Pages;
 using Galdelin.Valroren.Pro.Core.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Headless;
@@ -35,6 +36,37 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(tools.ToggleAppModeVisibilityCommand);
             Assert.True(App.AppViewModel.IsAppModeHidden);
             Ui.Execute(tools.ToggleAppModeVisibilityCommand);
+        }
+
+        [Fact]
+        public void TesterTools_RunTheLoginGroup_AcceptsOnTheTermsPageShownAfterItsLoginAgain()
+        {
+            var app = Ui.LoginDemo();
+            var tools = JobSteps.OpenTesterTools(app);
+
+            Ui.Execute(tools.RunLoginTestsCommand);
+
+            // The group's second failed accept logs out; its login after that shows a new terms page.
+            TermsAndConditionsPage first = null, second = null;
+            var accepting = false;
+            AppSession.WaitUntil(() =>
+            {
+                if (Platform.ShownPage is TermsAndConditionsPage page && page != first)
+                {
+                    if (first == null)
+                        first = page;
+                    else
+                    {
+                        second = page;
+                        page.ViewModel.PropertyChanged += (s, e) => accepting |= e.PropertyName == "IsBusy" && page.ViewModel.IsBusy;
+                    }
+                }
+                return second != null;
+            }, 60);
+
+            var summary = JobSteps.WaitForAlert("Tests Succeeded", seconds: 60);
+            Assert.StartsWith("All app tests succeeded.", summary.Message);
+            Assert.True(accepting, "the group accepts on the terms page on screen");
         }
     }
 }

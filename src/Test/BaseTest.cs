@@ -93,9 +93,9 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             var start = DateTime.UtcNow;
 
-            // Views live inside CustomTabPage, so the tab page must be active before ActiveView is
-            // checked.
-            while (App.Instance.ActivePage is not CustomTabPage)
+            // Views live inside CustomTabPage, so polls until the tab page is active and its
+            // ActiveView is T.
+            while (App.Instance.ActivePage is not CustomTabPage || App.Instance.ActiveView is not T)
             {
                 if ((DateTime.UtcNow - start).TotalMilliseconds > Timeout)
                 {
@@ -111,8 +111,8 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             ActivePage = App.Instance.ActivePage;
 
-            // Checked once with no polling; a mismatch throws from ShowTestError, so the true
-            // below is reached only when the view matches.
+            // Already waited for above; a mismatch throws from ShowTestError, so the true below is
+            // reached only when the view matches.
             if (App.Instance.ActiveView is not T)
             {
                 var message = $"Test timeout waiting for view {typeof(T).ToString().RemovePagesNS()}, " +
@@ -236,7 +236,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
                     if (showErrorOnTimeout)
                     {
                         // Does not return; ShowTestError throws, leaving the loop.
-                        await ShowTestError(message, waitingUntilMessage);
+                        await ShowTestError(message, source);
                     }
                     else
                     {

@@ -73,12 +73,11 @@ namespace Galdelin.Valroren.Pro.Core.Test
             try
             {
                 await Task.Delay(_delay);
-                // The check is Count >= index, not Count > index. An index equal to Count would
-                // pass the wait and then fail on the Geofences lookup. The lookup also reads
-                // Geofences, not FilteredGeofences.
-                await WaitUntil(() => listVm?.FilteredGeofences?.Count >= geofenceIndex,
+                // Waits until the list holds the index. The lookup reads Geofences, not
+                // FilteredGeofences.
+                await WaitUntil(() => listVm?.FilteredGeofences?.Count > geofenceIndex,
                     ToString() + ".FilterGeofence",
-                    $"listVm.FilteredGeofences.Count >= {geofenceIndex}",
+                    $"listVm.FilteredGeofences.Count > {geofenceIndex}",
                     5000);
 
                 // The selection is set twice with a short pause between. The details page is only
@@ -149,7 +148,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
                 // wait for all geofences to be loaded
                 await WaitUntil(() => listVm?.FilteredGeofences?.Count == GeoFenceCount,
                     ToString() + ".FilterGeofence",
-                    $"listVm.FilteredGeofences.Count == {GeoFenceCount}. Actual: {listVm?.FilteredGeofences?.Count}",
+                    $"listVm.FilteredGeofences.Count == {GeoFenceCount}",
                     5000);
 
                 // search text 23 should return 1 geofence
@@ -157,7 +156,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 await WaitUntil(() => listVm?.FilteredGeofences?.Count == 1,
                     ToString() + ".FilterGeofence",
-                    $"Filter: listVm.FilteredGeofences.Count == 1. Actual: {listVm?.FilteredGeofences?.Count}",
+                    $"Filter: listVm.FilteredGeofences.Count == 1",
                     3000);
 
                 await Task.Delay(_delay);
@@ -168,7 +167,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 await WaitUntil(() => listVm?.FilteredGeofences?.Count == GeoFenceCount,
                     ToString() + ".FilterGeofence",
-                    $"Reset filter: listVm.FilteredGeofences.Count == {GeoFenceCount}. Actual: {listVm?.FilteredGeofences?.Count}",
+                    $"Reset filter: listVm.FilteredGeofences.Count == {GeoFenceCount}",
                     3000);
             }
             catch (TestFailedException t)
@@ -587,7 +586,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 await WaitUntil(() => listVm?.FilteredGeofences?.Count == GeoFenceCount + 1,
                     ToString() + ".CreateNewGeofence",
-                    $"There should be {GeoFenceCount + 1} geofences. Actual: {listVm?.FilteredGeofences?.Count}",
+                    $"There should be {GeoFenceCount + 1} geofences",
                     5000);
 
                 // FilteredGeofences has GeoFenceCount + 1 entries here, so index GeoFenceCount
@@ -624,7 +623,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 await WaitUntil(() => listVm?.FilteredGeofences?.Count == GeoFenceCount,
                     ToString() + ".CreateNewGeofence",
-                    $"There should be {GeoFenceCount} geofences. Actual: {listVm?.FilteredGeofences?.Count}",
+                    $"There should be {GeoFenceCount} geofences",
                     5000);
             }
             catch (TestFailedException t)

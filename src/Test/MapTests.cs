@@ -555,9 +555,9 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             // should be fixed now
             await Task.Delay(delay);
-            // Picking a time 30 minutes ahead makes the end date lie in the future, so the save
-            // must not raise InvalidDate. Near midnight, TimeOfDay wraps to the early hours and no
-            // longer lies ahead on the current date.
+            // Picking a date and time 30 minutes ahead makes the end date lie in the future, so
+            // the save must not raise InvalidDate, also when that is past midnight.
+            vm.CloseSurveillanceUntilDate = DateTime.Now.AddMinutes(30);
             vm.CloseSurveillanceUntilTime = DateTime.Now.AddMinutes(30).TimeOfDay;
             await Task.Delay(delay);
             vm.SaveEnhancedSurveillanceCommand.Execute(null);

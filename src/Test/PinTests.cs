@@ -75,7 +75,8 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await Task.Delay(delay);
             var pinPage = (PinPage)ActivePage;
             await Task.Delay(delay);
-            await WaitUntil(() => pinPage.TitleText == AppResources.EnterCurrentPin, ToString(), "pinPage.TitleText should be " + AppResources.EnterCurrentPin + ", actual:" + pinPage.TitleText);
+            // A timeout is left to the Assert below, which reports the title at that time.
+            await WaitUntil(() => pinPage.TitleText == AppResources.EnterCurrentPin, ToString(), "pinPage.TitleText should be " + AppResources.EnterCurrentPin, showErrorOnTimeout: false);
             await Assert(pinPage.TitleText, AppResources.EnterCurrentPin);
 
             await Enter0000(pinPage);

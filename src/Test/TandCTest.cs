@@ -63,9 +63,10 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await WaitUntil(() => { return App.TestAlert == AppResources.TermsAndConditions; }, ToString(), $"{AppResources.AcceptFailure} message should be displayed when accepting T&C");
 
 
-            // Login ends back on the terms page, so the view model held in vm is still the one
-            // being observed below.
+            // Login ends on a new terms page, so the view model is read again from the page on
+            // screen.
             await Login(delay);
+            vm = (TermsAndConditionsViewModel)ActivePage.BindingContext;
 
             // Cleared only after the re-login so that the next accept succeeds.
             App.TestAcceptTAndCFailed = false;
@@ -95,7 +96,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
             vm = (TermsAndConditionsViewModel)ActivePage.BindingContext;
             vm.ClosePageCommand.Execute(null);
 
-            await WaitUntil(() => { return App.Instance.ActivePage is CustomTabPage; }, ToString(), $"Active page should be CustomTabPage after closing TermsAndConditionPage but is {App.Instance.ActivePage}");
+            await WaitUntil(() => { return App.Instance.ActivePage is CustomTabPage; }, ToString(), "Active page should be CustomTabPage after closing TermsAndConditionPage");
 
             await Task.Delay(delay);
 
