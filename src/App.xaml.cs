@@ -634,17 +634,18 @@ namespace Galdelin.Valroren.Pro.Core
                 return true;
             }
 
-            // With no accept button the alert can only be dismissed, so true is returned.
+            // With no accept button the alert can only be dismissed, so true is returned. Without
+            // an active page the alert is skipped, and one with an accept button counts as declined.
             if (string.IsNullOrEmpty(accept))
             {
                 await Device.InvokeOnMainThreadAsync(async () =>
-                        await Instance.ActivePage?.DisplayAlert(title, message, cancel));
+                        await (Instance.ActivePage?.DisplayAlert(title, message, cancel) ?? Task.CompletedTask));
             }
             else
             {
                 bool result = false;
                 await Device.InvokeOnMainThreadAsync(async () =>
-                        result = await Instance.ActivePage?.DisplayAlert(title, message, accept, cancel));
+                        result = await (Instance.ActivePage?.DisplayAlert(title, message, accept, cancel) ?? Task.FromResult(false)));
                 return result;
             }
 

@@ -96,9 +96,8 @@ namespace Galdelin.Valroren.Pro.Tests
 
         /// <summary>
         /// Whether the condition holds within the time. The app changes some collections off the
-        /// main thread (the route's pins and line, and what HomeView, MessageListViewModel and
-        /// UnitDetailsPage load in Task.Run): a check that meets one while it changes checks again
-        /// at the next poll.
+        /// main thread (what HomeView, MessageListViewModel and UnitDetailsPage load in Task.Run):
+        /// a check that meets one while it changes checks again at the next poll.
         /// </summary>
         public static bool Holds(Func<bool> condition, int seconds) => Platform.WaitUntil(() =>
         {

@@ -77,6 +77,27 @@ namespace Galdelin.Valroren.Pro.Tests
             }
         }
 
+        [Fact]
+        public void Terms_AreShownFromTheMainThreadAndThePageIsNoLongerBusyOnceShown()
+        {
+            var app = AppSession.Start(() => LocalStorageHelper.AppMode = AppMode.Demo);
+            AppSession.WaitUntil(() => app.ActivePage is LoginPage);
+            var terms = Ui.Get(() => new TermsAndConditionsPage());
+            var pdf = OnScreen.First<PdfWebView>(terms);
+            var offMainThread = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            System.ComponentModel.PropertyChangedEventHandler record = (s, e) =>
+            {
+                if (!Platform.IsMainThread) offMainThread.Enqueue(e.PropertyName);
+            };
+            terms.PropertyChanged += record;
+            pdf.PropertyChanged += record;
+
+            Ui.Run(() => app.ActivePage.Navigation.PushModalAsync(terms));
+
+            AppSession.WaitUntil(() => pdf.FilePath != null && !terms.IsBusy);
+            Assert.Empty(offMainThread);
+        }
+
         /// <summary>Demo login as in Ui.LoginDemo, up to the forced terms page.</summary>
         static TermsAndConditionsPage ToTermsInDemo(out App app)
         {

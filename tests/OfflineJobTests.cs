@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Security.Claims;
@@ -7,6 +8,8 @@ using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Helpers;
 using Galdelin.Valroren.Pro.Core.Pages;
+using Galdelin.Valroren.Pro.Core.PushNotifications.Interfaces;
+using Galdelin.Valroren.Pro.Core.PushNotifications.Services;
 using Galdelin.Valroren.Pro.Core.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -38,6 +41,25 @@ namespace Galdelin.Valroren.Pro.Tests
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
 
             AppSession.WaitUntil(() => !App.OfflineMode && tabs.IsVisible && !offlineTabs.IsVisible);
+        }
+
+        [Fact]
+        public void Offline_ANotificationOpensTheMessagesViewThatHasNoOfflineTab()
+        {
+            var app = Ui.LoginDemo();
+            JobSteps.WaitForUnits(app);
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            var offlineTabs = Ui.Get(() => app.TabsPage.FindByName<Grid>("OfflineTabs"));
+            AppSession.WaitUntil(() => App.OfflineMode && offlineTabs.IsVisible);
+            var messages = Ui.Get(() => app.TabsPage.GetView<MessageListView>());
+
+            // The user taps a notification of a message.
+            ServiceContainer.Resolve<IPushNotificationActionService>().PushNotificationReceived(new Dictionary<string, string> { ["messageId"] = "1" }, true);
+
+            AppSession.WaitUntil(() => app.ActiveView == messages && messages.IsVisible);
+            Assert.Empty(Xamarin.Forms.Platform.Headless.Platform.Errors);
+            Assert.DoesNotContain(Ui.Get(() => offlineTabs.Children.OfType<BottomTabView>().ToList()), t => t.IsSelected);
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
         }
 
         [Theory]

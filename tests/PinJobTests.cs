@@ -81,13 +81,7 @@ namespace Galdelin.Valroren.Pro.Tests
         [Fact]
         public void WrongPins_CountDown_AndTheLastOneLogsOut()
         {
-            var app = AppSession.Start(() =>
-            {
-                LocalStorageHelper.AppMode = AppMode.Demo;
-                Preferences.Set(PreferenceKey.HasPin.ToString(), true);
-                SecureStorage.SetAsync(SecureStorageKey.Pin.ToString(), "1111").Wait();
-            });
-            var page = WaitForPinPage(app, "Please enter your 4-digit PIN code.");
+            var page = StartLockedWithPin1111(out var app);
 
             JobSteps.EnterPin(page, "0000");
             AppSession.WaitUntil(() => page.AttemptsText == "2 attempts remaining");
@@ -100,6 +94,34 @@ namespace Galdelin.Valroren.Pro.Tests
             AppSession.WaitUntil(() => app.ActivePage is LoginPage);
             Assert.False(LocalStorageHelper.HasPin);
             Assert.Null(SecureStorage.GetAsync(SecureStorageKey.Pin.ToString()).Result);
+        }
+
+        [Fact]
+        public void WrongPin_DeleteAndADigitWhileItIsChecked_CostOneAttempt()
+        {
+            var page = StartLockedWithPin1111(out _);
+            var delete = OnScreen.First<Button>(page, b => b.Text == "\uf55a");
+
+            JobSteps.EnterPin(page, "0000");
+            OnScreen.Click(delete);
+            JobSteps.EnterPin(page, "1");
+
+            AppSession.WaitUntil(() => page.AttemptsText == "2 attempts remaining");
+            WaitForClearedDots(page);
+            Assert.False(AppSession.Holds(() => page.AttemptsText != "2 attempts remaining", 2));
+            Assert.Equal(2, LocalStorageHelper.GetPinAttempts().Result);
+        }
+
+        /// <summary>Starts the app in Demo mode with the stored PIN 1111: it opens locked.</summary>
+        static PinPage StartLockedWithPin1111(out App app)
+        {
+            app = AppSession.Start(() =>
+            {
+                LocalStorageHelper.AppMode = AppMode.Demo;
+                Preferences.Set(PreferenceKey.HasPin.ToString(), true);
+                SecureStorage.SetAsync(SecureStorageKey.Pin.ToString(), "1111").Wait();
+            });
+            return WaitForPinPage(app, "Please enter your 4-digit PIN code.");
         }
 
         static void SetPinFromSettings(App app, SettingsViewModel settings, string pin)

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Linq;
 using Galdelin.Valroren.Pro.Core;
 using Galdelin.Valroren.Pro.Core.Controls;
@@ -68,6 +69,28 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.Equal(new[] { "Start", "Finish" }, pins.Select(p => p.Name));
             Assert.Equal(line.Geopath.First(), pins[0].Position);
             Assert.Equal("Molenweg 9, Ede", pins[1].Label);
+            Close(route);
+            objects.Close(page);
+        }
+
+        [Fact]
+        public void Route_OpenedAgainIsDrawnOnTheMainThread()
+        {
+            var page = objects.Open("Group1", "Audi 0");
+            var route = OpenRoute(page, 20);
+            WaitForRoute(route, 4);
+            Close(route);
+            var map = MapOf(route);
+            var changes = new System.Collections.Concurrent.ConcurrentQueue<(NotifyCollectionChangedAction Action, bool OnMainThread)>();
+            NotifyCollectionChangedEventHandler record = (s, e) => changes.Enqueue((e.Action, Platform.IsMainThread));
+            ((INotifyCollectionChanged)map.Pins).CollectionChanged += record;
+            ((INotifyCollectionChanged)map.MapElements).CollectionChanged += record;
+
+            route = OpenRoute(page, 20);
+
+            // Cleared twice, then the Start pin, the line and the Finish pin are added.
+            AppSession.WaitUntil(() => changes.Count(c => c.Action == NotifyCollectionChangedAction.Add) == 3);
+            Assert.All(changes, c => Assert.True(c.OnMainThread));
             Close(route);
             objects.Close(page);
         }

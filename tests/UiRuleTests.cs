@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -133,6 +134,76 @@ namespace Galdelin.Valroren.Pro.Tests
         {
             Assert.Equal("#66D62828", Styles.ToOpaque("#D62828", 40));
         }
+
+        [Fact]
+        public async Task DisplayAlert_BeforeAnyPageIsActive_ShowsNothingAndDoesNotThrow()
+        {
+            int alertsShown = Xamarin.Forms.Platform.Headless.Platform.Alerts.Count;
+            var active = App.Instance.ActivePage;
+            App.Instance.ActivePage = null;
+            try
+            {
+                Assert.False(await App.DisplayAlert("test", "Early", "message", "No", "Yes"));
+                Assert.True(await App.DisplayAlert("test", "Early", "message", "Ok"));
+                Assert.Equal(alertsShown, Xamarin.Forms.Platform.Headless.Platform.Alerts.Count);
+            }
+            finally
+            {
+                App.Instance.ActivePage = active;
+            }
+        }
+
+        [Fact]
+        public void TabsControl_HighlightsTheTabOfAnIndexSetThroughItsBinding()
+        {
+            var highlighted = Ui.Get(() =>
+            {
+                var tabs = new TabsControl { Tabs = new List<string> { "Prod", "Test", "Demo" } };
+                // A binding sets the value through the property, not through the CLR setter.
+                tabs.SetValue(TabsControl.SelectedTabIndexProperty, 2);
+                return tabs.TabLayout.Children.Cast<TabsControl.TabItem>().Where(t => t.TextColor == TabsControl.Colors.White).Select(t => t.Text).ToList();
+            });
+
+            Assert.Equal(new[] { "Demo" }, highlighted);
+        }
+
+        [Fact]
+        public void CustomMaps_EachShowsThePinsOfItsOwnCurrentCollectionOnly()
+        {
+            var shown = Ui.Get(() =>
+            {
+                var first = new CustomMap { CustomPins = new ObservableCollection<CustomPin>() };
+                var second = new CustomMap { CustomPins = new ObservableCollection<CustomPin>() };
+                var replaced = first.CustomPins;
+                first.CustomPins = new ObservableCollection<CustomPin>();
+
+                first.CustomPins.Add(new CustomPin { Name = "A", Label = "A" });
+                replaced.Add(new CustomPin { Name = "B", Label = "B" });
+                second.CustomPins.Add(new CustomPin { Name = "C", Label = "C" });
+                return (PinNames(first), PinNames(second));
+            });
+
+            Assert.Equal(("A", "C"), shown);
+        }
+
+        [Fact]
+        public void CustomMaps_AddPinShowsThePinOnceOnItsOwnMapOnly()
+        {
+            var shown = Ui.Get(() =>
+            {
+                var first = new CustomMap();
+                var second = new CustomMap();
+                var bound = new CustomMap { CustomPins = new ObservableCollection<CustomPin>() };
+
+                first.AddPin(new CustomPin { Name = "A", Label = "A" });
+                bound.AddPin(new CustomPin { Name = "B", Label = "B" });
+                return (PinNames(first), second.CustomPins.Count, PinNames(bound));
+            });
+
+            Assert.Equal(("A", 0, "B"), shown);
+        }
+
+        static string PinNames(CustomMap map) => string.Join(",", map.Pins.Cast<CustomPin>().Select(p => p.Name));
 
         [Fact]
         public async Task DisplayAlert_DuringSelfTests_DeclinesOnlyTheNextAlertWhenATestSaysSo()

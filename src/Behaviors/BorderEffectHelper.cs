@@ -14,11 +14,13 @@ namespace Galdelin.Valroren.Pro.Core.Behaviors {
 			BindableProperty.CreateAttached("AttachEffect", typeof(BorderEffect), typeof(BorderEffectHelper), default(BorderEffect), propertyChanged: OnBorderEffectChanged);
 
 		/// <summary>
-		/// Only visual elements take effects, and clearing the value leaves any earlier effect in
-		/// place. Each new value is added, so setting it twice attaches two effects.
+		/// Only visual elements take effects. The previous effect is removed, so a new value
+		/// replaces it and clearing the value removes the border.
 		/// </summary>
 		private static void OnBorderEffectChanged(BindableObject bindable, object oldValue, object newValue) {
-			if (!(bindable is VisualElement view) || newValue == null) return;
+			if (!(bindable is VisualElement view)) return;
+			if (oldValue != null) view.Effects.Remove((BorderEffect)oldValue);
+			if (newValue == null) return;
 
 			view.Effects.Add((BorderEffect)newValue);
 		}

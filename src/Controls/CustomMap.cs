@@ -10,20 +10,13 @@ namespace Galdelin.Valroren.Pro.Core.Controls
     public class CustomMap : Map
     {
         /// <summary>
-        /// Holds the most recent map whose CustomPins was assigned; every subscribed collection
-        /// forwards its changes to this one map, so with several maps the pins land on whichever
-        /// was bound last.
-        /// </summary>
-        private static CustomMap map;
-
-        /// <summary>
-        /// The default collection instance is shared by every CustomMap that never assigns
-        /// CustomPins, and the change callback does not run for it, so changes to it are not
-        /// mirrored into Pins.
+        /// Each CustomMap that never assigns CustomPins gets its own default collection, and the
+        /// change callback does not run for it, so changes to it are not mirrored into Pins.
         /// </summary>
         public static readonly BindableProperty CustomPinsProperty =
       BindableProperty.Create(nameof(CustomPins), typeof(ObservableCollection<CustomPin>), typeof(CustomMap),
-          new ObservableCollection<CustomPin>(), propertyChanged: (bindable, oldValue, newValue) => CustomPinsChanged(bindable, (ObservableCollection<CustomPin>)oldValue, (ObservableCollection<CustomPin>)newValue));
+          null, propertyChanged: (bindable, oldValue, newValue) => CustomPinsChanged(bindable, (ObservableCollection<CustomPin>)oldValue, (ObservableCollection<CustomPin>)newValue),
+          defaultValueCreator: bindable => new ObservableCollection<CustomPin>());
 
         public CustomMap()
         {
@@ -47,11 +40,13 @@ namespace Galdelin.Valroren.Pro.Core.Controls
 
         static void CustomPinsChanged(BindableObject bindable, ObservableCollection<CustomPin> oldValue, ObservableCollection<CustomPin> newValue)
         {
-            // The old collection is not unsubscribed, so a replaced collection keeps forwarding
-            // its changes to the map.
-            map = (CustomMap)bindable;
+            // The replaced collection is unsubscribed, so only the current one forwards its
+            // changes to this map.
+            var map = (CustomMap)bindable;
+            if (oldValue != null)
+                oldValue.CollectionChanged -= map.CustomPins_CollectionChanged;
             // Subscribe to CollectionChanged on new collection
-            map.CustomPins.CollectionChanged += CustomPins_CollectionChanged;
+            map.CustomPins.CollectionChanged += map.CustomPins_CollectionChanged;
         }
 
         public async void SetUserlocation()
@@ -134,15 +129,10 @@ namespace Galdelin.Valroren.Pro.Core.Controls
             }
         }
 
-        private static void CustomPins_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void CustomPins_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             try
             {
-                if (map == null)
-                {
-                    return;
-                }
-
                 // Only Add and Remove are mirrored; Reset, Replace and Move leave Pins unchanged.
                 if (e.Action == NotifyCollectionChangedAction.Add)
                 {
@@ -150,7 +140,7 @@ namespace Galdelin.Valroren.Pro.Core.Controls
                     {
                         // The image value is copied into Address before the pin is shown.
                         pin.Address = pin.Image;
-                        map.Pins.Add(pin);
+                        Pins.Add(pin);
                     }
                 }
 
@@ -159,8 +149,8 @@ namespace Galdelin.Valroren.Pro.Core.Controls
                     foreach (CustomPin pin in e.OldItems)
                     {
                         // Removing a pin that is absent is logged rather than thrown.
-                        if (map.Pins.Contains(pin))
-                            map.Pins.Remove(pin);
+                        if (Pins.Contains(pin))
+                            Pins.Remove(pin);
                         else
                             App.Logger.Log(Enums.LogType.Warning, $"{nameof(CustomMap)}.{nameof(CustomPins_CollectionChanged)}", "Pin not found: threading issue caught.");
                     }
@@ -173,13 +163,14 @@ namespace Galdelin.Valroren.Pro.Core.Controls
         }
 
         /// <summary>
-        /// Adds to Pins twice when this map is the one receiving collection changes, once via the
-        /// handler and once directly.
+        /// Adds to Pins directly only when the handler has not already done so, that is when
+        /// CustomPins was never assigned.
         /// </summary>
         public void AddPin(CustomPin pin)
         {
             CustomPins.Add(pin);
-            Pins.Add(pin);
+            if (!Pins.Contains(pin))
+                Pins.Add(pin);
         }
 
         public void RemovePin(CustomPin pin)

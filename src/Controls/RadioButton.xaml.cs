@@ -20,7 +20,7 @@ namespace Galdelin.Valroren.Pro.Core.Controls
         public static readonly BindableProperty SizeProperty = BindableProperty.Create(
             nameof(Size),
             typeof(double),
-            typeof(RoundButton),
+            typeof(RadioButton),
             20.0,
             BindingMode.TwoWay, null,
             OnSizeChanged);

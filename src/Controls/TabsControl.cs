@@ -67,8 +67,12 @@ namespace Galdelin.Valroren.Pro.Core.Controls
                 UpdateStaticLayout();
         }
 
+        /// <summary>
+        /// A binding sets the value without the setter, so the highlight follows it here.
+        /// </summary>
         public static readonly BindableProperty SelectedTabIndexProperty = BindableProperty.Create(
-            nameof(SelectedTabIndex), typeof(int), typeof(TabsControl), 0, BindingMode.TwoWay);
+            nameof(SelectedTabIndex), typeof(int), typeof(TabsControl), 0, BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((TabsControl) bindable).SetSelectedTab((int) newValue));
 
         public int SelectedTabIndex
         {

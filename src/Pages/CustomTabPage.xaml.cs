@@ -149,7 +149,8 @@ namespace Galdelin.Valroren.Pro.Core.Pages
 
         /// <summary>
         /// Hides every view and clears selection on the active bar first, so that afterwards
-        /// exactly one view is visible and one tab is selected.
+        /// exactly one view is visible and at most one tab is selected (none for a view that has
+        /// no tab in the offline bar).
         /// </summary>
         private void SetCurrentView(int viewIndex)
         {
@@ -168,7 +169,10 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             currentTab.OnAppearing();
 
             App.Instance.ActiveView = currentTab;
-            ((BottomTabView)CurrentTab.Children[viewIndex]).IsSelected = true;
+            // The tab is found by its Index, since the offline bar holds only the Offline views.
+            var selectedTab = (BottomTabView)CurrentTab.Children.FirstOrDefault(b => ((BottomTabView)b).Index == viewIndex);
+            if (selectedTab != null)
+                selectedTab.IsSelected = true;
         }
 
 

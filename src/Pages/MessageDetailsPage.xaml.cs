@@ -18,7 +18,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             {
                 // Only the bottom edge gets the inset, so the message text can scroll clear of the
                 // unsafe area while the title stays put.
-                ScrollView1.Margin = new Thickness(0, 0, 0, App.SafeAreaInset.VerticalThickness);
+                ScrollView1.Margin = new Thickness(0, 0, 0, App.SafeAreaInset.Bottom);
             }
         }
     }

@@ -123,6 +123,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             try
             {
                 // The token cancels the biometric prompt if there is no result within 10 seconds.
+                this._cancel?.Dispose();
                 this._cancel = new CancellationTokenSource(TimeSpan.FromSeconds(10));
                 var dialogConfig = new AuthenticationRequestConfiguration(AppInfo.Name, reason)
                 {
@@ -254,8 +255,9 @@ namespace Galdelin.Valroren.Pro.Core.Pages
 
         private void PinDelete_Tapped(object sender, EventArgs e)
         {
-            // Delete does nothing when no digit has been entered.
-            if (enteredNumbers.Count > 0 && enteredNumbers.Count <= pinLength)
+            // Delete does nothing when no digit has been entered, nor once all four are in and
+            // the PIN is being processed, so that it is processed only once.
+            if (enteredNumbers.Count > 0 && enteredNumbers.Count < pinLength)
                 enteredNumbers.Pop();
             else return;
 

@@ -27,9 +27,9 @@ namespace Galdelin.Valroren.Pro.Core.Pages
         public void SetRide(Ride ride)
         {
             vm.SelectedRide = ride;
-            // Runs off the UI thread, so SetRide returns before the route is fetched and drawn.
-            // Map changes inside AddLinesToMap must therefore go to the main thread.
-            Task.Run(async () =>
+            // Runs on the main thread, which the map's pins and elements need. SetRide returns at
+            // the first wait, before the route is drawn.
+            Device.InvokeOnMainThreadAsync(async () =>
             {
                 await LoadRoute();
             });

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading.Tasks;
 using Galdelin.Valroren.Pro.Core.Enums;
@@ -31,10 +32,22 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 MainGrid.Margin = SetSafeAreaTop(new Thickness(0));   
             }
 
-            // Runs the download off the UI thread so OnAppearing returns at once.
-            Task.Run(async () =>
+            // Runs the download on the main thread, which the page's properties need; OnAppearing
+            // returns at its first wait. The page's busy state is cleared however it ends.
+            Device.InvokeOnMainThreadAsync(async () =>
             {
-                await DownloadFile();
+                try
+                {
+                    await DownloadFile();
+                }
+                catch (Exception ex)
+                {
+                    App.Logger.LogException("TermsAndConditionsPage.DownloadFile", ex);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             });
         }
 
@@ -60,8 +73,9 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             var fileName = "tandc.pdf";
             var filePath = Path.Combine(directory, fileName);
             
-            // IsBusy is set on the page, but the busy state is cleared through
-            // ViewModel.SetIsBusy; the early returns below leave it unchanged.
+            // IsBusy is set on the page, and OnAppearing clears it once this returns. The view
+            // model's busy state is cleared through ViewModel.SetIsBusy; the early returns below
+            // leave that unchanged.
             IsBusy = true;
             var data = await FileHelper.DownloadFile(App.AppViewModel.Company.TandCUrl);
             if (data == null)
