@@ -277,6 +277,15 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.Equal(until, map.Vm.SelectedUnit.EnhancedSurveillance.EndedOn);
             Assert.True(map.Vm.IsCloseSurveillanceEnabled);
             Assert.Equal(Styles.Green, map.Vm.CloseSurveillanceColor);
+
+            // Changing only the end time enables Save again.
+            Ui.Execute(map.Vm.ToggleEditSurveillanceCommand);
+            AppSession.WaitUntil(() => map.Vm.IsEditingSurveillance);
+            var timePicker = OnScreen.First<TimePicker>(map.Home);
+            var save = OnScreen.Read(() => ((StackLayout)timePicker.Parent).Children.OfType<Button>().Single());
+            Assert.False(save.IsEnabled);
+            Ui.Run(() => timePicker.Time = new TimeSpan(10, 0, 0));
+            Assert.True(save.IsEnabled);
             map.Restore();
         }
 

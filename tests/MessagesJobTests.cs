@@ -4,6 +4,7 @@ using Galdelin.Valroren.Pro.Core.Models;
 using Galdelin.Valroren.Pro.Core.Pages;
 using Galdelin.Valroren.Pro.Core.ViewModels;
 using Galdelin.Valroren.Pro.Core.Views;
+using Xamarin.Forms.Platform.Headless;
 using Xunit;
 
 namespace Galdelin.Valroren.Pro.Tests
@@ -55,8 +56,12 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(unit.ClosePageCommand);
             AppSession.WaitUntil(() => app.ActivePage is CustomTabPage);
 
+            // The list on screen changes on the main thread only.
+            bool changedOffMainThread = false;
+            Ui.Run(() => list.Messages.CollectionChanged += (s, e) => changedOffMainThread |= !Platform.IsMainThread);
             Ui.Execute(list.DeleteMessageCommand, plain);
             AppSession.WaitUntil(() => list.FilteredMessages.Count == 1 && !list.IsBusy);
+            Assert.False(changedOffMainThread);
 
             Ui.Execute(list.LoadMoreCommand);
             AppSession.WaitUntil(() => !list.IsLoadingMore);
@@ -74,16 +79,29 @@ namespace Galdelin.Valroren.Pro.Tests
             AppSession.WaitUntil(() => sent.IsRead && view.BadgeCount == 0);
 
             // With 23 messages, 21 of them stored from the day before, the first page holds the
-            // 20 newest and load more adds the 3 oldest below them.
+            // 20 newest and load more adds the 3 oldest below them, the search staying on.
             Ui.Run(() => App.Messages.InsertRange(0, Enumerable.Range(0, 21).Select(i =>
                 new Message { Id = 100 + i, Title = "Earlier", Body = "", Sent = sent.Sent.AddDays(-1).AddMinutes(i), IsRead = true })));
             var newestFirst = Ui.Get(() => App.Messages.OrderByDescending(m => m.Sent).ToList());
             Ui.Execute(list.PullToRefreshCommand);
             AppSession.WaitUntil(() => list.Messages?.Count == 20 && !list.IsRefreshing);
             Assert.Equal(newestFirst.Take(20), Ui.Get(() => list.Messages.ToList()));
+            Ui.Run(() => list.SearchText = "earlier");
             Ui.Execute(list.LoadMoreCommand);
             AppSession.WaitUntil(() => list.Messages.Count == 23 && !list.IsLoadingMore);
             Assert.Equal(newestFirst, Ui.Get(() => list.Messages.ToList()));
+            Assert.Equal(newestFirst.Skip(2), Ui.Get(() => list.FilteredMessages.ToList()));
+
+            // A load more that meets the list being pulled again ends, and the next one adds the 3.
+            Ui.Execute(list.LoadMoreCommand);
+            Ui.Execute(list.PullToRefreshCommand);
+            AppSession.WaitUntil(() => list.Messages?.Count == 20 && !list.IsRefreshing && !list.IsLoadingMore);
+            Ui.Execute(list.LoadMoreCommand);
+            AppSession.WaitUntil(() => list.Messages.Count == 23 && !list.IsLoadingMore);
+
+            // A stored message without data opens its details page.
+            Ui.Run(() => _ = list.SetSelectedMessage(list.Messages.Last()));
+            AppSession.WaitUntil(() => app.ActivePage is MessageDetailsPage);
         }
     }
 }

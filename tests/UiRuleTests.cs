@@ -61,6 +61,30 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Fact]
+        public void MessageSearch_TypedBeforeTheFirstLoadIsAppliedOnceItLoads()
+        {
+            var stored = App.Messages;
+            App.Messages = new List<Message>
+            {
+                new Message { Id = 1, Title = "Alarm Code97", Body = "" },
+                new Message { Id = 2, Title = "Info", Body = "Ride registered" },
+            };
+            try
+            {
+                var messages = new MessageListViewModel();
+
+                Ui.Run(() => messages.SearchText = "code 97");
+
+                AppSession.WaitUntil(() => messages.Messages != null);
+                Assert.Equal(1, Ui.Get(() => messages.FilteredMessages.Single().Id));
+            }
+            finally
+            {
+                App.Messages = stored;
+            }
+        }
+
+        [Fact]
         public void AwayModePickers_ADateKeepsTheChosenTimeAndATimeKeepsTheChosenDate()
         {
             var home = new HomeViewModel();

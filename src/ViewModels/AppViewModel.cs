@@ -244,29 +244,33 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
         /// </summary>
         public async Task LoadCompany()
         {
-            // Reading Company here re-enters the getter, which may start another LoadCompany while
-            // the flag is still false; that call also sees the guard and returns.
-            if (isLoadingCompany || Company != null)
+            // The field is read, not Company: its getter would start another LoadCompany.
+            if (isLoadingCompany || _company != null)
             {
                 return;
             }
 
             isLoadingCompany = true;
 
-            // When the service yields null, isLoadingCompany stays true, so every later call
-            // returns at the guard and no retry happens.
-            Company = await App.DataService.GetCompany("Galdelin");
-            if (Company == null)
+            try
             {
-                return;
+                // When the service yields null or throws, the flag is cleared all the same, so the
+                // next read of Company tries again.
+                Company = await App.DataService.GetCompany("Galdelin");
+                if (_company == null)
+                {
+                    return;
+                }
+
+                // The setter already raised Company when the value changed; these raises also
+                // refresh bindings that depend on the company, such as "TandCUrl".
+                RaisePropertyChanged(nameof(Company));
+                RaisePropertyChanged("TandCUrl");
             }
-
-            // The setter already raised Company when the value changed; these raises also refresh
-            // bindings that depend on the company, such as "TandCUrl".
-            RaisePropertyChanged(nameof(Company));
-            RaisePropertyChanged("TandCUrl");
-
-            isLoadingCompany = false;
+            finally
+            {
+                isLoadingCompany = false;
+            }
         }
         private bool isLoadingCompany;
 

@@ -348,9 +348,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                     return;
                 }
 
-                // Only the time part is replaced here. Dependent properties such as
-                // CanSaveCloseSurveillance are not raised from this setter.
+                // Only the time part is replaced here.
                 this.closeSurveillanceUntilDate = this.CloseSurveillanceUntilDate.ChangeTime(value);
+                RaisePropertyChanged(nameof(IsCloseSurveillanceChanged));
+                RaisePropertyChanged(nameof(CanSaveCloseSurveillance));
                 RaisePropertyChanged(nameof(CloseSurveillanceUntilTime));
             }
         }
@@ -490,10 +491,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 if (enhancedSurveillance == null)
                 {
                     await App.DisplayAlert("HomeViewModel.SaveEnhancedSurveillance", AppResources.SaveFailed, AppResources.TryAgainLater, AppResources.Ok);
-                    // After a failed save the state is reloaded from the server.
-                    // EnhancedSurveillance is not null at this point, so no new request is made;
-                    // the method only restores the on/off state and dates from the local object
-                    // that UpdateEnhancedSurveillanceProperties has already changed.
+                    // After a failed save the state is reloaded from the server: the local object
+                    // holds the edits UpdateEnhancedSurveillanceProperties made, so it is dropped
+                    // first.
+                    SelectedUnit.EnhancedSurveillance = null;
                     await GetEnhancedSurveillanceForUnit();
                 }
                 else
@@ -511,13 +512,15 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                     await Task.Delay(500);
                 }
 
-                // By this point the saved state matches the edits, so IsCloseSurveillanceChanged
-                // is false and the toggle closes editing without asking about unsaved changes.
+                // By this point the shown state matches the saved or reloaded record, so
+                // IsCloseSurveillanceChanged is false and the toggle closes editing without asking
+                // about unsaved changes.
                 ToggleEditSurveillance();
             }
             catch (Exception ex)
             {
                 App.Logger.Log(LogType.Exception, "HomeViewModel/SaveEnhancedSurveillance", ex.ToString(), ex);
+                await FinishProgress();
             }
             finally
             {

@@ -126,8 +126,9 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
         public void SearchMessages(string searchText)
         {
-            // An empty or whitespace search shows the full list itself rather than a copy.
-            if (string.IsNullOrWhiteSpace(searchText))
+            // An empty or whitespace search shows the full list itself rather than a copy, as does
+            // a search typed before the first load; that load applies the search.
+            if (string.IsNullOrWhiteSpace(searchText) || Messages == null)
             {
                 FilteredMessages = Messages;
             }
@@ -171,7 +172,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 Messages = new ObservableCollection<Message>(
                     messages.OrderByDescending(b => b.Sent));
 
-                FilteredMessages = Messages;
+                SearchMessages(SearchText);
 
                 SetBadgeCount();
             }
@@ -202,12 +203,16 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
                 await Task.Delay(1000);
 
+                if (Messages == null)
+                {
+                    isloadingMore = false;
+                    IsLoadingMore = false;
+                    return;
+                }
+
                 // The index moves on before the fetch, so the first extra call asks for page 1
                 // (items 20 to 39 at page size 20).
                 pageIndex++;
-
-                if (Messages == null)
-                    return;
 
                 var messages = await App.DataService.GetMessages(pageSize, pageIndex);
 
@@ -218,7 +223,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                     foreach (var message in messages.OrderByDescending(b => b.Sent))
                         Messages.Add(message);
 
-                    FilteredMessages = Messages;
+                    SearchMessages(SearchText);
                 }
                 else
                     isEndOfList = true;
@@ -232,6 +237,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             catch (Exception e)
             {
                 App.Logger.Log(LogType.Exception, "MessageListViewModel/LoadMoreMessages", e.ToString(), e);
+                // The page that failed is asked for again on the next load more.
+                pageIndex--;
+                isloadingMore = false;
+                IsLoadingMore = false;
             }
         }
 
@@ -252,8 +261,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             message.IsUpdating = true;
             StartProgress();
 
-            // ConfigureAwait(false) means the code after this await may run off the UI thread.
-            var result = await App.DataService.DeleteMessage(message.Id).ConfigureAwait(false);
+            var result = await App.DataService.DeleteMessage(message.Id);
 
             if (result != null)
             {
@@ -283,7 +291,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                     BadgeCount--;
 
                 if (message.MessageData == null || !message.MessageData.Any(b => b.Name == "messageId"))
-                    message.MessageData.Add(new MessageData
+                    (message.MessageData ??= new List<MessageData>()).Add(new MessageData
                     {
                         Name = "messageId",
                         Value = message.Id.ToString()

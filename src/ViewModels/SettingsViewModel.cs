@@ -88,7 +88,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 			{
 				return new Command(async () =>
 				{
-					await OpenLink(this.AppViewModel.Company.Phone, LinkType.Phone);
+					await OpenLink(this.AppViewModel.Company?.Phone, LinkType.Phone);
 				});
 			}
 		}
@@ -103,7 +103,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 			{
 				return new Command(async () =>
 				{
-					await OpenLink(this.AppViewModel.Company.Email, LinkType.Email);
+					await OpenLink(this.AppViewModel.Company?.Email, LinkType.Email);
 				});
 			}
 		}
@@ -118,7 +118,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 			{
 				return new Command(async () =>
 				{
-					await OpenLink(this.AppViewModel.Company.Website, LinkType.Website);
+					await OpenLink(this.AppViewModel.Company?.Website, LinkType.Website);
 				});
 			}
 		}
@@ -756,6 +756,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 				{
 					await App.DisplayAlert(nameof(SettingsViewModel) + "." + nameof(SendTestNotification), "Unable to send notification", "Something went wrong in notificationService, see logging for details.", AppResources.Ok, null);
 					App.Logger.Log(LogType.Warning, nameof(SettingsViewModel) + "." + nameof(SendTestNotification), "Unable to send notification. Something went wrong in notificationService.");
+					return null;
 				}
 
 				// This pause keeps the button disabled for one more second after a send, so rapid
@@ -902,10 +903,15 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 		/// </summary>
 		private async void UpdateTags()
 		{
-			// Because of ConfigureAwait(false), Tags may be set and raise PropertyChanged off the
-			// main thread.
-			var savedTags = await SecureStorage.GetAsync(CachedTagsKey).ConfigureAwait(false);
-			this.Tags = savedTags;
+			try
+			{
+				var savedTags = await SecureStorage.GetAsync(CachedTagsKey);
+				this.Tags = savedTags;
+			}
+			catch (Exception ex)
+			{
+				App.Logger.Log(LogType.Exception, nameof(SettingsViewModel) + "." + nameof(UpdateTags), ex.ToString(), ex);
+			}
 		}
 
 		/// <summary>
@@ -1047,11 +1053,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 						link = "mailto:" + link;
 						break;
 					case LinkType.Phone:
-						// For a phone link the dialer opens here and the raw number is then also
-						// passed to Launcher.OpenAsync. Any failure is logged and not shown to the
-						// user.
+						// For a phone link the dialer opens here and the launcher is not used. Any
+						// failure is logged and not shown to the user.
 						PhoneDialer.Open(link);
-						break;
+						return;
 				}
 
 				await Launcher.OpenAsync(link);

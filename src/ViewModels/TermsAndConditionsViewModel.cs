@@ -85,9 +85,9 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
             finally
             {
-                // Runs on success, failure and exception alike, but CanAccept is not re-raised
-                // here.
+                // Runs on success, failure and exception alike.
                 IsBusy = false;
+                RaisePropertyChanged(nameof(CanAccept));
             }
         }
     }
