@@ -115,6 +115,23 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Fact]
+        public void Terms_WhenTheApiRefusesTheCompanyOnce_LoadItAgainAndCanBeAccepted()
+        {
+            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
+            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
+            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
+            var email = ((EmailPage)app.ActivePage).ViewModel;
+            Ui.Run(() => email.Email = "tester@galdelin.example");
+
+            // The API refuses the address, then the company.
+            TrackingApi.UnauthorizedCalls = 2;
+            Ui.Execute(email.SaveEmailCommand);
+
+            AcceptTerms(app);
+            Assert.Equal("+31000000000", App.AppViewModel.Company?.Phone);
+        }
+
+        [Fact]
         public void Push_LoginRegistersTheDevicesTokenAndLogoutDeregistersIt()
         {
             var app = LoginProd();
@@ -263,6 +280,33 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(list.PullToRefreshCommand);
             AppSession.WaitUntil(() => !list.IsRefreshing && list.FilteredGeofences?.Count == 3);
             Assert.DoesNotContain("Depot", Ui.Get(() => list.FilteredGeofences.Select(g => g.Name).ToList()));
+        }
+
+        [Fact]
+        public void AwayMode_ASaveTheApiRefusesShowsTheStoredStateAgain()
+        {
+            var app = LoginProd();
+            var home = app.TabsPage.GetView<HomeView>().ViewModel;
+            AppSession.WaitUntil(() => home.GroupedUnits.Count > 0 && !home.IsBusy, 20);
+            Ui.Run(() => home.SelectedUnit = App.Units.First(u => u.UnitName == "Audi 97"));
+            AppSession.WaitUntil(() => home.SelectedUnit?.EnhancedSurveillance != null && home.IsCloseSurveillanceEnabled);
+            var endedOn = Ui.Get(() => home.SelectedUnit.EnhancedSurveillance.EndedOn);
+            Ui.Execute(home.ToggleEditSurveillanceCommand);
+            var until = DateTime.Today.AddDays(2).AddHours(9);
+            Ui.Run(() =>
+            {
+                home.HasEnhancedSurveillanceEndDate = true;
+                home.CloseSurveillanceUntilDate = until.Date;
+                home.CloseSurveillanceUntilTime = until.TimeOfDay;
+            });
+
+            TrackingApi.UnauthorizedCalls = 1;
+            Ui.Execute(home.SaveEnhancedSurveillanceCommand);
+
+            JobSteps.WaitForAlert("Unable to save, try again");
+            AppSession.WaitUntil(() => !home.IsEditingSurveillance);
+            Assert.Equal(endedOn, Ui.Get(() => home.SelectedUnit.EnhancedSurveillance.EndedOn));
+            Assert.False(Ui.Get(() => home.HasEnhancedSurveillanceEndDate));
         }
 
         /// <summary>
