@@ -97,10 +97,7 @@ namespace Galdelin.Valroren.Pro.Tests
         [Fact]
         public void EmailPage_WhenTheAccountHasNoAddress_ValidatesAndSavesIt()
         {
-            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
-            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
-            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
-            var email = ((EmailPage)app.ActivePage).ViewModel;
+            var (app, email) = LoginToEmailPage();
 
             Ui.Run(() => email.Email = "tester@galdelin");
             Ui.Execute(email.SaveEmailCommand);
@@ -117,10 +114,7 @@ namespace Galdelin.Valroren.Pro.Tests
         [Fact]
         public void Terms_WhenTheApiRefusesTheCompanyOnce_LoadItAgainAndCanBeAccepted()
         {
-            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
-            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
-            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
-            var email = ((EmailPage)app.ActivePage).ViewModel;
+            var (app, email) = LoginToEmailPage();
             Ui.Run(() => email.Email = "tester@galdelin.example");
 
             // The API refuses the address, then the company.
@@ -335,6 +329,15 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
             AcceptTerms(app);
             return app;
+        }
+
+        /// <summary>Logs in as an account without an e-mail address, which shows the e-mail page.</summary>
+        static (App, EmailViewModel) LoginToEmailPage()
+        {
+            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
+            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
+            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
+            return (app, ((EmailPage)app.ActivePage).ViewModel);
         }
 
         static void AcceptTerms(App app)
