@@ -97,10 +97,7 @@ namespace Galdelin.Valroren.Pro.Tests
         [Fact]
         public void EmailPage_WhenTheAccountHasNoAddress_ValidatesAndSavesIt()
         {
-            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
-            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
-            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
-            var email = ((EmailPage)app.ActivePage).ViewModel;
+            var (app, email) = LoginToEmailPage();
 
             Ui.Run(() => email.Email = "tester@galdelin");
             Ui.Execute(email.SaveEmailCommand);
@@ -112,6 +109,20 @@ namespace Galdelin.Valroren.Pro.Tests
             AcceptTerms(app);
             Assert.Equal("tester@galdelin.example", TrackingApi.EmailAddress);
             Assert.True(LocalStorageHelper.HasEmailAddress);
+        }
+
+        [Fact]
+        public void Terms_WhenTheApiRefusesTheCompanyOnce_LoadItAgainAndCanBeAccepted()
+        {
+            var (app, email) = LoginToEmailPage();
+            Ui.Run(() => email.Email = "tester@galdelin.example");
+
+            // The API refuses the address, then the company.
+            TrackingApi.UnauthorizedCalls = 2;
+            Ui.Execute(email.SaveEmailCommand);
+
+            AcceptTerms(app);
+            Assert.Equal("+31000000000", App.AppViewModel.Company?.Phone);
         }
 
         [Fact]
@@ -265,6 +276,33 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.DoesNotContain("Depot", Ui.Get(() => list.FilteredGeofences.Select(g => g.Name).ToList()));
         }
 
+        [Fact]
+        public void AwayMode_ASaveTheApiRefusesShowsTheStoredStateAgain()
+        {
+            var app = LoginProd();
+            var home = app.TabsPage.GetView<HomeView>().ViewModel;
+            AppSession.WaitUntil(() => home.GroupedUnits.Count > 0 && !home.IsBusy, 20);
+            Ui.Run(() => home.SelectedUnit = App.Units.First(u => u.UnitName == "Audi 97"));
+            AppSession.WaitUntil(() => home.SelectedUnit?.EnhancedSurveillance != null && home.IsCloseSurveillanceEnabled);
+            var endedOn = Ui.Get(() => home.SelectedUnit.EnhancedSurveillance.EndedOn);
+            Ui.Execute(home.ToggleEditSurveillanceCommand);
+            var until = DateTime.Today.AddDays(2).AddHours(9);
+            Ui.Run(() =>
+            {
+                home.HasEnhancedSurveillanceEndDate = true;
+                home.CloseSurveillanceUntilDate = until.Date;
+                home.CloseSurveillanceUntilTime = until.TimeOfDay;
+            });
+
+            TrackingApi.UnauthorizedCalls = 1;
+            Ui.Execute(home.SaveEnhancedSurveillanceCommand);
+
+            JobSteps.WaitForAlert("Unable to save, try again");
+            AppSession.WaitUntil(() => !home.IsEditingSurveillance);
+            Assert.Equal(endedOn, Ui.Get(() => home.SelectedUnit.EnhancedSurveillance.EndedOn));
+            Assert.False(Ui.Get(() => home.HasEnhancedSurveillanceEndDate));
+        }
+
         /// <summary>
         /// A clean phone on the login page, with the API seeded afresh and the sign-in server's
         /// tokens lasting an hour, then what the test sets.
@@ -291,6 +329,15 @@ namespace Galdelin.Valroren.Pro.Tests
             Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
             AcceptTerms(app);
             return app;
+        }
+
+        /// <summary>Logs in as an account without an e-mail address, which shows the e-mail page.</summary>
+        static (App, EmailViewModel) LoginToEmailPage()
+        {
+            var app = StartProd(() => TrackingApi.HasEmailAddress = false);
+            Ui.Execute(((LoginPage)app.ActivePage).ViewModel.LoginCommand);
+            AppSession.WaitUntil(() => app.ActivePage is EmailPage);
+            return (app, ((EmailPage)app.ActivePage).ViewModel);
         }
 
         static void AcceptTerms(App app)
