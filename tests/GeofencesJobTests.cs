@@ -89,6 +89,58 @@ namespace Galdelin.Valroren.Pro.Tests
             Assert.All(saved.EventNotifications, n => Assert.Equal("GO", n.EventCode));
         }
 
+        [Fact]
+        public void DeleteGeofence_WhileSearching_StaysGoneWhenTheSearchIsCleared()
+        {
+            var app = Ui.LoginDemo();
+            var list = JobSteps.OpenTab<GeofenceListView>(app).ViewModel;
+            AppSession.WaitUntil(() => list.FilteredGeofences?.Count == 3);
+            Ui.Run(() => list.SearchText = "culemborg");
+
+            Ui.Execute(list.DeleteGeofenceCommand, Ui.Get(() => list.FilteredGeofences.Single()));
+
+            AppSession.WaitUntil(() => list.FilteredGeofences.Count == 0 && JobSteps.DemoServer.GetGeofences().Result.All(g => g.Name != "Geofence 2"));
+            Ui.Run(() => list.SearchText = "");
+            Assert.Equal(new[] { "Geofence 1", "Geofence 3" }, Ui.Get(() => list.FilteredGeofences.Select(g => g.Name).OrderBy(n => n).ToList()));
+        }
+
+        [Fact]
+        public void AddGeofence_TappedBeforeTheListHasLoaded_OpensTheDetails()
+        {
+            var app = Ui.LoginDemo();
+            var list = JobSteps.OpenTab<GeofenceListView>(app).ViewModel;
+
+            Ui.Execute(list.AddGeofenceCommand);
+
+            var details = WaitForDetails(app).ViewModel;
+            AppSession.WaitUntil(() => details.IsUpdatingLocation && details.SelectedGeofence.Lat == 52.09);
+        }
+
+        [Fact]
+        public void EditGeofence_Cancelled_LeavesItsNameAndRadiusAsTheyWere()
+        {
+            var app = Ui.LoginDemo();
+            var list = JobSteps.OpenTab<GeofenceListView>(app).ViewModel;
+            AppSession.WaitUntil(() => list.FilteredGeofences?.Count == 3);
+            Ui.Run(() => list.SetSelectedGeofence(list.FilteredGeofences.First(g => g.Name == "Geofence 1")));
+            var details = WaitForDetails(app).ViewModel;
+            var radius = Ui.Get(() => details.SelectedGeofence.Radius);
+
+            Ui.Execute(details.EditCommand);
+            Ui.Run(() =>
+            {
+                details.GeofenceName = "Kantoor";
+                details.RadiusIndex = radius == 2000 ? 5 : 4;
+            });
+            Ui.Execute(details.CancelEditCommand);
+
+            Assert.Equal("Geofence 1", Ui.Get(() => details.GeofenceName));
+            Assert.Equal(radius, Ui.Get(() => details.SelectedGeofence.Radius));
+            Ui.Execute(details.ClosePageCommand);
+            AppSession.WaitUntil(() => app.ActivePage is CustomTabPage);
+            Assert.Contains("Geofence 1", Ui.Get(() => list.FilteredGeofences.Select(g => g.Name).ToList()));
+        }
+
         static GeofenceDetailsPage WaitForDetails(App app)
         {
             AppSession.WaitUntil(() => app.ActivePage is GeofenceDetailsPage);

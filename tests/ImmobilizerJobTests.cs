@@ -1,5 +1,6 @@
 using Galdelin.Valroren.Pro.Core;
 using Plugin.BLE;
+using Plugin.BLE.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -78,6 +79,26 @@ namespace Galdelin.Valroren.Pro.Tests
             // The scan button finds the box again and sends the latest command.
             OnScreen.Click(scan);
             AppSession.WaitUntil(() => CrossBluetoothLE.Box.Written.Count == 3);
+        }
+
+        [Fact]
+        public void Unlock_ForABluetoothUnit_WhenTheBoxAndTheServerBothFail_KeepsTheLock()
+        {
+            CrossBluetoothLE.Reset();
+            var app = Ui.LoginDemo();
+            var details = JobSteps.OpenUnit(app, "1001");
+            Ui.Run(() => details.TabSelected(details.Tab2));
+            AppSession.WaitUntil(() => details.IsImmobilizerEnabled && !details.IsImmobilizerBusy);
+            CrossBluetoothLE.Box.WriteResult = false;
+            JobSteps.DemoServer.SetImmobilizerFails = true;
+
+            Ui.Execute(details.DisableImmobilizerCommand);
+
+            // Ends when the box, written to and refused, is let go.
+            AppSession.WaitUntil(() => CrossBluetoothLE.Box.Written.Count == 1 && CrossBluetoothLE.Box.State == DeviceState.Disconnected);
+            Assert.False(JobSteps.DemoServer.SetImmobilizerFails);
+            Assert.True(details.IsImmobilizerEnabled);
+            Assert.Equal("lock", details.ImmobilizerIcon);
         }
 
         [Fact]

@@ -37,6 +37,21 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Fact]
+        public async Task GeofenceUnits_UncheckingAUnitOfANewGeofence_LeavesItWithoutUnits()
+        {
+            await App.LoadUnitsAtOnce();
+            var details = new GeofenceDetailsViewModel { SelectedGeofence = new Geofence { IsActive = true } };
+            // Checked, as the map's filter leaves a unit it shows.
+            var unit = App.Units.First();
+            unit.IsSelected = true;
+
+            Ui.Execute(details.ToggleSelectUnitCommand, unit);
+
+            Assert.False(unit.IsSelected);
+            Assert.Empty(details.SelectedGeofence.EventNotifications);
+        }
+
+        [Fact]
         public void MessageSearch_PassesOverAMessageWithoutBody()
         {
             var stored = App.Messages;

@@ -432,8 +432,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
             catch (Exception e)
             {
-                // Rethrowing from async void cannot be caught by the caller.
-                throw e;
+                // Logged here, since an exception leaving async void cannot be caught by the caller.
+                App.Logger.Log(LogType.Exception, "BaseUnitViewModel/LoadGroupedUnits", e.ToString(), e);
             }
         }
 
@@ -470,8 +470,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             int i = GroupedUnits.IndexOf(unitGroup);
             var newList = GroupedUnits.ToList();
             
-            // Children come from App.Units, not from GroupedUnits, so the inserted count matches
-            // the later removal only while App.Units is unchanged.
+            // Children come from App.Units, not from GroupedUnits; a collapse removes the group's
+            // rows from the list, however many App.Units holds now.
             IEnumerable<Unit> units = App.Units.Where(b => !b.IsGroup && b.GroupLabel == unitGroup.GroupLabel);
 
             if (units == null || !units.Any())
@@ -485,9 +485,9 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
             else
             {
-                // Removes as many items as the group has children, relying on them still directly
-                // following the header.
-                newList.RemoveRange(i + 1, units.Count());
+                // Removes the group's child rows that follow the header, even after a refresh
+                // changed how many children the group has.
+                newList.RemoveAll(b => !b.IsGroup && b.GroupLabel == unitGroup.GroupLabel);
             }
 
             GroupedUnits = new ObservableCollection<Unit>(newList);
@@ -578,11 +578,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
             // An empty group counts as fully selected, since zero of zero children matches.
             group.IsSelected = children.Count() == numChildrenSelected;
-            // A fully selected group keeps its previous HasSelectedItems value.
-            if (!group.IsSelected)
-            {
-                group.HasSelectedItems = numChildrenSelected > 0;
-            }
+            // HasSelectedItems means partly selected, so a fully selected group shows false.
+            group.HasSelectedItems = !group.IsSelected && numChildrenSelected > 0;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using Galdelin.Valroren.Pro.Core.Controls;
 using Galdelin.Valroren.Pro.Core.Enums;
 using Galdelin.Valroren.Pro.Core.Localization;
 using Galdelin.Valroren.Pro.Core.Models;
+using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Location = Xamarin.Essentials.Location;
@@ -26,6 +27,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
         private bool _enabledOutsideWorkHours;
         private bool isEventNotificationsInitialized;
         private List<EventNotification> originalEventnotifications;
+        private string uneditedGeofence;
 
         #region Commands
         
@@ -247,17 +249,26 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
         private void CancelEditGeofence()
         {
-            // Cancelling only re-applies the current checkbox state to the notifications; it does
-            // not restore the name, radius or units to their values before editing.
+            // Cancelling re-applies the current checkbox state to the notifications, then puts
+            // back the name, radius, place and units the geofence had before editing.
             UpdateEventCodes();
+            if (uneditedGeofence != null)
+                JsonConvert.PopulateObject(uneditedGeofence, SelectedGeofence);
             IsEditing = false;
             CanEditDetails = false;
+            RaisePropertyChanged(nameof(GeofenceName));
+            RaisePropertyChanged(nameof(RadiusIndex));
+            RaisePropertyChanged(nameof(SelectedRadius));
+            RaisePropertyChanged(nameof(HasEventNotifications));
+            GeofenceChanged?.Invoke(null, EventArgs.Empty);
         }
 
         private void EditGeofence()
         {
             IsEditing = true;
             CanEditDetails = true;
+            // The geofence as it was, for CancelEditGeofence to put back.
+            uneditedGeofence = JsonConvert.SerializeObject(SelectedGeofence);
             InitEventNotifications();
         }
 
@@ -579,6 +590,9 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             IsEditing = false;
             IsUpdatingLocation = false;
             IsSelectingUnits = false;
+            // The IsUpdatingLocation setter unlocks the details; outside editing they stay locked.
+            CanEditDetails = false;
+            uneditedGeofence = null;
         }
 
         private void Vm_UnitAddedOrRemoved(object sender, IEnumerable<Unit> units)
@@ -618,9 +632,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 }
                 else
                 {
-                    // Throws if a unit is deselected while the geofence has no notifications,
-                    // since EventNotifications is read here without a null check.
-                    var eventNotification = SelectedGeofence.EventNotifications.FirstOrDefault(b => b.UnitCode == unit.UnitCode);
+                    // A geofence without notifications yet has none to remove.
+                    var eventNotification = SelectedGeofence.EventNotifications?.FirstOrDefault(b => b.UnitCode == unit.UnitCode);
                     if (eventNotification != null)
                         eventNotifications.Remove(eventNotification);
                 }
@@ -676,8 +689,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                // Exceptions are logged only; the user sees no alert in this path.
                 App.Logger.Log(LogType.Exception, $"GeofenceDetailsViewModel/{nameof(SaveGeofence)}", ex.ToString(), ex);
+                await App.DisplayAlert(nameof(GeofenceDetailsViewModel) + "3", AppResources.SaveFailed, AppResources.TryAgainLater, AppResources.Ok);
             }
             finally
             {

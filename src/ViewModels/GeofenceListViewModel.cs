@@ -41,14 +41,14 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
         /// <summary>
         /// The details page is built once and reused for every add and edit, so the GeofenceSaved
-        /// handler is attached only once. Creation is posted to the main thread because it builds a
-        /// page.
+        /// handler is attached only once. Creation runs on the main thread because it builds a page,
+        /// and the returned task ends once the page exists.
         /// </summary>
-        private void InitDetailsPage()
+        private async Task InitDetailsPage()
         {
             if (geofenceDetailsPage == null)
             {
-                Device.BeginInvokeOnMainThread(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     geofenceDetailsPage = new GeofenceDetailsPage();
                     geofenceDetailsPage.ViewModel.GeofenceSaved += async (s, e) =>
@@ -179,9 +179,11 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             try
             {
                 await Task.Delay(100);
-                // The row is removed before the data service call; if the delete reports failure,
-                // the alert is shown and the list reloads from the service to bring the row back.
+                // The row is removed from the shown and the full list before the data service call;
+                // if the delete reports failure, the alert is shown and the list reloads from the
+                // service to bring the row back.
                 FilteredGeofences.Remove(geofence);
+                Geofences?.Remove(geofence);
 
                 if (!await App.DataService.DeleteGeofence(geofence))
                 {
@@ -216,7 +218,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 // on top.
                 CanAddGeofence = false;
 
-                InitDetailsPage();
+                await InitDetailsPage();
 
                 // The reused page still holds the previous geofence's map shapes and fields, so
                 // they are cleared before it is filled again.
@@ -304,10 +306,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                         this.Geofences = new ObservableCollection<Geofence>(Geofences);
                 }
 
-                InitDetailsPage();
+                await InitDetailsPage();
 
-                // Shows the full list; the current SearchText is not reapplied here.
-                FilteredGeofences = Geofences;
+                // Applies the current SearchText again, so the list keeps matching the search box.
+                SearchGeofences(SearchText);
             }
             catch (Exception ex)
             {

@@ -448,6 +448,10 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             }
             catch (Exception ex)
             {
+                // The failed page is asked for again on the next call.
+                pageIndex--;
+                isloadingMore = false;
+                IsLoadingMore = false;
                 App.Logger.Log(LogType.Exception, nameof(UnitDetailsViewModel) + "/" + nameof(LoadMoreRoutes), ex?.ToString(), ex);
             }
         }
@@ -682,12 +686,23 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
         private async Task ConnectedToDevice()
         {
-            // If the Bluetooth send fails, the server is asked instead. The local state is set
-            // either way, whatever the server returns.
-            if (!await BluetoothService.SendImmobilizerCommandAsync(LatestImmobilizerAction))
-                await App.DataService.SetImmobilizer(SelectedUnit.Id, LatestImmobilizerAction);
-            await SetImmobilizerAction(LatestImmobilizerAction);
-            await BluetoothService.DisconnectDevice();
+            try
+            {
+                // If the Bluetooth send fails, the server is asked instead. The local state is set
+                // only when one of them took the command.
+                if (await BluetoothService.SendImmobilizerCommandAsync(LatestImmobilizerAction)
+                    || await App.DataService.SetImmobilizer(SelectedUnit.Id, LatestImmobilizerAction))
+                    await SetImmobilizerAction(LatestImmobilizerAction);
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Log(LogType.Exception, nameof(UnitDetailsViewModel) + "/" + nameof(ConnectedToDevice), ex?.ToString(), ex);
+            }
+            finally
+            {
+                IsImmobilizerBusy = false;
+                await BluetoothService.DisconnectDevice();
+            }
         }
 
         private async Task DeviceDiscovered(object sender, DeviceEventArgs args)
