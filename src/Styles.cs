@@ -31,9 +31,9 @@ namespace Galdelin.Valroren.Pro.Core
         public static readonly Color TripUnassignedColor = Color.FromHex("#ADB5BD");
 
         /// <summary>
-        /// Puts an alpha in front of a hex colour: ToOpaque("#D62828", 40) gives "#66D62828".
+        /// Puts an alpha in front of a hex colour: WithOpacity("#D62828", 40) gives "#66D62828".
         /// </summary>
-        public static string ToOpaque(string hex, int percent)
+        public static string WithOpacity(string hex, int percent)
         {
             return "#" + ((int)Math.Round(percent * 2.55)).ToString("X2") + hex.TrimStart('#');
         }

@@ -179,9 +179,9 @@ namespace Galdelin.Valroren.Pro.Tests
         }
 
         [Fact]
-        public void ToOpaque_PutsThePercentageAsAlphaBeforeTheColour()
+        public void WithOpacity_PutsThePercentageAsAlphaBeforeTheColour()
         {
-            Assert.Equal("#66D62828", Styles.ToOpaque("#D62828", 40));
+            Assert.Equal("#66D62828", Styles.WithOpacity("#D62828", 40));
         }
 
         [Fact]

@@ -100,7 +100,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 Radius = new Distance((double)ViewModel.SelectedGeofence.Radius),
                 StrokeColor = Color.FromHex(hex),
                 StrokeWidth = Device.RuntimePlatform == Device.iOS ? 2 : 4,
-                FillColor = Color.FromHex(Styles.ToOpaque(hex, 40))
+                FillColor = Color.FromHex(Styles.WithOpacity(hex, 40))
             };
             this.center = new Circle()
             {
