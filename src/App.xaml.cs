@@ -413,10 +413,10 @@ namespace Galdelin.Valroren.Pro.Core
         /// The device is deregistered only when notifications are usable and the caller asks for
         /// it. ConfigureAwait(false) means the rest of the method may run off the UI thread.
         /// </summary>
-        public async Task Logout(bool DeregisterDeviceAsync = false)
+        public async Task Logout(bool deregisterDevice = false)
         {
             // Unsubscribe
-            if (CanUseNotifications && DeregisterDeviceAsync)
+            if (CanUseNotifications && deregisterDevice)
             {
                 await pnRegistrationService.DeregisterDeviceAsync().ConfigureAwait(false);
             }
@@ -689,7 +689,6 @@ namespace Galdelin.Valroren.Pro.Core
 
         public void SetActivePage(Page page)
         {
-            ActivePage = page;
             ActivePage = page;
         }
 

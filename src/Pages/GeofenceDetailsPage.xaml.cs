@@ -45,7 +45,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 CrossHairH.Margin = new Thickness(0, App.SafeAreaInset.VerticalThickness, 0, 0);
                 CrossHairV.Margin = new Thickness(0, App.SafeAreaInset.VerticalThickness, 0, 0);
                 SelectUnitsFrame.Margin = new Thickness(20, 20 + App.SafeAreaInset.VerticalThickness, 20, 20);
-                MapButtons.Margin = new Thickness(10, 10, 10, App.SafeAreaInset.VerticalThickness + 0);
+                MapButtons.Margin = new Thickness(10, 10, 10, App.SafeAreaInset.VerticalThickness);
                 BottomCloseButton.Margin = new Thickness(0, 0, 0, App.SafeAreaInset.Bottom);
             }
             else
@@ -97,7 +97,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
             this.circle = new Circle()
             {
                 Center = ViewModel.SelectedGeofence.Position,
-                Radius = new Distance((double)ViewModel.SelectedGeofence.Radius),
+                Radius = new Distance(ViewModel.SelectedGeofence.Radius),
                 StrokeColor = Color.FromHex(hex),
                 StrokeWidth = Device.RuntimePlatform == Device.iOS ? 2 : 4,
                 FillColor = Color.FromHex(Styles.WithOpacity(hex, 40))

@@ -87,15 +87,13 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                 await Task.Delay(100);
                 AddPin(unitPositions.First(), "Start", vm.SelectedRide.StartAddress, "green_circle");
 
-                var PolylineStop = new Xamarin.Forms.Maps.Polyline()
+                var polyline = new Xamarin.Forms.Maps.Polyline()
                 {
                     StrokeColor = rideType == RideType.Unassigned ? Color.Gray : vm.SelectedRide.RideTypeColor,
                     StrokeWidth = Device.RuntimePlatform == "iOS" ? 4 : 8
                 };
 
-                var Polyline = PolylineStop;
-
-                Map.MapElements.Add(Polyline);
+                Map.MapElements.Add(polyline);
 
                 foreach (var unitPosition in unitPositions)
                 {
@@ -104,7 +102,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
                     // seconds.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Polyline.Geopath.Add(unitPosition.Position);
+                        polyline.Geopath.Add(unitPosition.Position);
 
                     });
                     await Task.Delay(100);

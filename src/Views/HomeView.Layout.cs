@@ -7,7 +7,6 @@ namespace Galdelin.Valroren.Pro.Core.Views
 {
     public partial class HomeView : BaseView<ViewModels.HomeViewModel>
     {
-        private HomeView HomeView1;
         private Grid MainGrid;
         private CustomMap Map1;
         private AppModeIndicator AppModeIndicator;
@@ -30,7 +29,6 @@ namespace Galdelin.Valroren.Pro.Core.Views
             };
             Resources = new ResourceDictionary { { "HomeProgressBarMargin", progressBarMargin } };
 
-            HomeView1 = this;
             SetBinding(BaseView.TitleProperty, Translate("Map"));
             IconFont = solidFont;
             IconText = "\uF279";
