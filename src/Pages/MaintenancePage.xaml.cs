@@ -15,7 +15,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
         {
             InitializeComponent();
 
-            SecretOpened += UpdateAppPage_SecretOpened;
+            SecretOpened += MaintenancePage_SecretOpened;
 
 			// The transparent HiddenButton box receives taps that feed SecretTapped.
 			HiddenButton.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => SecretTapped()), NumberOfTapsRequired = 1 });
@@ -23,7 +23,7 @@ namespace Galdelin.Valroren.Pro.Core.Pages
 			MaintenanceText.Text = maintenance.MaintenanceText;
         }
 
-		private void UpdateAppPage_SecretOpened(object sender, bool open)
+		private void MaintenancePage_SecretOpened(object sender, bool open)
 		{
 			// Only an opened secret moves on to login or PIN; a false value leaves this page
 			// showing.
