@@ -58,9 +58,9 @@ namespace Galdelin.Valroren.Pro.Core.Controls
             }
         }
 
-        private static void TextChanged(BottomTabView tablView, string text)
+        private static void TextChanged(BottomTabView tabView, string text)
         {
-            tablView.TextLabel1.Text = text;
+            tabView.TextLabel1.Text = text;
         }
 
         /// <summary>
