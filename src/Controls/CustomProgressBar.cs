@@ -35,7 +35,7 @@ BindableProperty.CreateAttached("AnimatedProgress", typeof(double), typeof(Progr
             // point to the latest target.
             progressBar.CancelAnimations();
             // Each change takes 1000 ms with SinOut easing regardless of the distance moved.
-            progressBar.ProgressTo((double)progress, 1000U, Easing.SinOut);
+            progressBar.ProgressTo(progress, 1000U, Easing.SinOut);
         }
     }
 }
