@@ -18,8 +18,7 @@ namespace Galdelin.Valroren.Pro.Core.Localization
             {
                 // With a null Culture the lookup uses the thread's current UI culture; an unknown
                 // key yields null, not an exception.
-                var value = AppResources.ResourceManager.GetString(text, AppResources.Culture);
-                return value;
+                return AppResources.ResourceManager.GetString(text, AppResources.Culture);
             }
         }
 
