@@ -16,13 +16,13 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
             // Max latitude with max longitude and min with min give opposite corners of the
             // bounding box, so the result is its diagonal rather than a distance between two real
             // positions.
-            var northwestLat = positions.Max(x => x.Latitude);
-            var northwestLon = positions.Max(x => x.Longitude);
-            var southeastLat = positions.Min(x => x.Latitude);
-            var southeastLon = positions.Min(x => x.Longitude);
-            var southeast = new Position(southeastLat, southeastLon);
-            var northwest = new Position(northwestLat, northwestLon);
-            return DistanceTo(southeast, northwest, UnitOfLength.Kilometers);
+            var northeastLat = positions.Max(x => x.Latitude);
+            var northeastLon = positions.Max(x => x.Longitude);
+            var southwestLat = positions.Min(x => x.Latitude);
+            var southwestLon = positions.Min(x => x.Longitude);
+            var southwest = new Position(southwestLat, southwestLon);
+            var northeast = new Position(northeastLat, northeastLon);
+            return DistanceTo(southwest, northeast, UnitOfLength.Kilometers);
         }
 
         /// <summary>

@@ -97,8 +97,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
         /// </summary>
         public static async Task<int> DeductPinAttemptsRemaining()
         {
-            int pinAttempts = await GetPinAttempts();
-            var attempts = pinAttempts;
+            int attempts = await GetPinAttempts();
             if (attempts == 0) return 0;
             await SetAsync(SecureStorageKey.PinAttemptsRemaining.ToString(), (attempts - 1).ToString());
             return attempts - 1;
@@ -184,25 +183,25 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
         public static string GetLogSession()
         {
             string sessionGuid = Preferences.Get(SessionKey, null);
-            var sessionNumberInt = "1";
+            var sessionNumber = "1";
 
             if (sessionGuid == null)
             {
                 sessionGuid = Guid.NewGuid().ToString();
                 Preferences.Set(SessionKey, sessionGuid);
-                Preferences.Set(SessionNumberKey, sessionNumberInt);
+                Preferences.Set(SessionNumberKey, sessionNumber);
             }
             else
             {
-                sessionNumberInt = Preferences.Get(SessionNumberKey, null);
-                if (int.TryParse(sessionNumberInt, out int result))
+                sessionNumber = Preferences.Get(SessionNumberKey, null);
+                if (int.TryParse(sessionNumber, out int result))
                 {
                     result++;
-                    sessionNumberInt = result.ToString();
-                    Preferences.Set(SessionNumberKey, sessionNumberInt);
+                    sessionNumber = result.ToString();
+                    Preferences.Set(SessionNumberKey, sessionNumber);
                 }
             }
-            return $"{sessionGuid}-{sessionNumberInt}";
+            return $"{sessionGuid}-{sessionNumber}";
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
         /// <summary>
         /// Prefixes all log messages with eg. "SIM " when running on an iOS simulator
         /// </summary>
-        private readonly string runningOniOSSimulator = "";
+        private readonly string simulatorPrefix = "";
 
         private readonly string debugPrefix = "";
 
@@ -30,7 +30,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
             Session = LocalStorageHelper.GetLogSession();
             if (isRunningOniOSSimulator)
             {
-                runningOniOSSimulator = "SIM ";
+                simulatorPrefix = "SIM ";
             }
         }
 
@@ -67,7 +67,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
             {
                 // The event name carries the version, mode, type and session, so App Center groups
                 // events by all of them.
-                string logTypeItem = $"{VersionTracking.CurrentVersion} {App.AppViewModel.Mode} {debugPrefix}{logType.ToString().ToUpper()} {runningOniOSSimulator}{Session}";
+                string eventName = $"{VersionTracking.CurrentVersion} {App.AppViewModel.Mode} {debugPrefix}{logType.ToString().ToUpper()} {simulatorPrefix}{Session}";
                 source = $"{App.AppViewModel.Mode} {source}";
 
                 // For exceptions the message passed in is replaced by the full exception text.
@@ -105,7 +105,7 @@ namespace Galdelin.Valroren.Pro.Core.Helpers
                     logProps.Add("elapsed", $"{timeSpan.Value.TotalMilliseconds}ms");
                 }
 
-                Analytics.TrackEvent(logTypeItem, logProps);
+                Analytics.TrackEvent(eventName, logProps);
             }
             catch (Exception)
             {
