@@ -5,6 +5,7 @@ using Galdelin.Valroren.Pro.Core.Models;
 using Newtonsoft.Json;
 using PCLCrypto;
 using System;
+using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Text;
@@ -30,7 +31,7 @@ namespace Galdelin.Valroren.Pro.Core.Services
         /// Starts at DateTime.MinValue, so the first prompt is never held back by the three-minute
         /// window.
         /// </summary>
-        private DateTime displayUnauthorized = new DateTime();
+        private DateTime unauthorizedAlertShownAt = new DateTime();
 
         public AuthenticationService(string authBaseUrl, string clientId)
         {
@@ -53,9 +54,9 @@ namespace Galdelin.Valroren.Pro.Core.Services
                 // attempts follow before the next check.
                 unauthorizedAttempts = 0;
                 // With a prompt at 10:00, no new prompt can show until after 10:03.
-                if(displayUnauthorized.AddMinutes(3) < DateTime.UtcNow)
+                if(unauthorizedAlertShownAt.AddMinutes(3) < DateTime.UtcNow)
                 {
-                    displayUnauthorized = DateTime.UtcNow;
+                    unauthorizedAlertShownAt = DateTime.UtcNow;
                     App.Logger.Log(LogType.Warning, $"AuthenticationService/RequestHelper_Unauthorized", "Display Authorization alert");
 
                     if (await App.DisplayAlert("AuthenticationService", AppResources.Authentication, AppResources.AuthenticationFailure, AppResources.Logout))
@@ -294,12 +295,12 @@ namespace Galdelin.Valroren.Pro.Core.Services
         {
             try
             {
-                var formContent = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("code", code));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("redirect_uri", redirect_uri));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "authorization_code"));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("client_id", clientId));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("code_verifier", codeVerifier));
+                var formContent = new List<KeyValuePair<string, string>>();
+                formContent.Add(new KeyValuePair<string, string>("code", code));
+                formContent.Add(new KeyValuePair<string, string>("redirect_uri", redirect_uri));
+                formContent.Add(new KeyValuePair<string, string>("grant_type", "authorization_code"));
+                formContent.Add(new KeyValuePair<string, string>("client_id", clientId));
+                formContent.Add(new KeyValuePair<string, string>("code_verifier", codeVerifier));
 
                 // Returns null when the post or the parse throws; Authenticate then reports
                 // Exception without saving anything.
@@ -318,10 +319,10 @@ namespace Galdelin.Valroren.Pro.Core.Services
 
             try
             {
-                var formContent = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("refresh_token", refreshToken.ToString()));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "refresh_token"));
-                formContent.Add(new System.Collections.Generic.KeyValuePair<string, string>("client_id", _clientId));
+                var formContent = new List<KeyValuePair<string, string>>();
+                formContent.Add(new KeyValuePair<string, string>("refresh_token", refreshToken));
+                formContent.Add(new KeyValuePair<string, string>("grant_type", "refresh_token"));
+                formContent.Add(new KeyValuePair<string, string>("client_id", _clientId));
 
                 /*
                  * Setting this to null to prevent any silly token recursion
@@ -351,14 +352,12 @@ namespace Galdelin.Valroren.Pro.Core.Services
                 .Replace("=", "");
         }
 
-        private string CreateChallenge(string code)
+        private string CreateChallenge(string verifier)
         {
-            var codeChallenge = code;
-
             var hasher = WinRTCrypto.HashAlgorithmProvider.OpenAlgorithm(PCLCrypto.HashAlgorithm.Sha256);
             // S256 challenge: SHA-256 of the ASCII verifier, then base64url without padding, which
             // gives 43 characters.
-            var challengeBuffer = hasher.HashData(WinRTCrypto.CryptographicBuffer.CreateFromByteArray(Encoding.UTF8.GetBytes(codeChallenge)));
+            var challengeBuffer = hasher.HashData(WinRTCrypto.CryptographicBuffer.CreateFromByteArray(Encoding.UTF8.GetBytes(verifier)));
 
             WinRTCrypto.CryptographicBuffer.CopyToByteArray(challengeBuffer, out byte[] challengeBytes);
             return Convert.ToBase64String(challengeBytes)

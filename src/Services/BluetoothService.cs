@@ -20,7 +20,7 @@ namespace Galdelin.Valroren.Pro.Core.Services
         /// <summary>
         /// Platform helper used to request the Bluetooth permissions
         /// </summary>
-        private readonly Interfaces.IPlatformHelper PlatformFileHelper =
+        private readonly Interfaces.IPlatformHelper _platformHelper =
                    Xamarin.Forms.DependencyService.Get<Interfaces.IPlatformHelper>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance);
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Galdelin.Valroren.Pro.Core.Services
         /// <returns>The <see cref="PermissionStatus"/></returns>
         public async Task<PermissionStatus> CheckAndRequestBluetoothPermissions()
         {
-            return await PlatformFileHelper.CheckAndRequestBluetoothPermissions();
+            return await _platformHelper.CheckAndRequestBluetoothPermissions();
         }
 
         /// <summary>
@@ -201,13 +201,13 @@ namespace Galdelin.Valroren.Pro.Core.Services
 
             // UnitCode must parse as a 32-bit int, or int.Parse throws. The bytes are forced into
             // little-endian order, so code 1 is sent as 01 00 00 00 on any host.
-            var _deviceUnit = System.BitConverter.GetBytes(int.Parse(Unit.UnitCode));
-            if (!BitConverter.IsLittleEndian) _deviceUnit = _deviceUnit.Reverse().ToArray();
+            var unitCodeBytes = BitConverter.GetBytes(int.Parse(Unit.UnitCode));
+            if (!BitConverter.IsLittleEndian) unitCodeBytes = unitCodeBytes.Reverse().ToArray();
 
             // 255 means on and 0 means off. The state is repeated in two consecutive bytes.
             byte immobilizerState = (byte)(turnOn ? 255 : 0);
             byte[] bytes = { (byte)'M', (byte)'2', (byte)'C', 0x0f,
-                _deviceUnit[0],_deviceUnit[1],_deviceUnit[2],_deviceUnit[3],
+                unitCodeBytes[0],unitCodeBytes[1],unitCodeBytes[2],unitCodeBytes[3],
                 0x00,0x00,/*txid*/ 0x20, 0x00, 0x00, immobilizerState, immobilizerState, 0x00,0x00,0x00,/*chksum*/};
             // The checksum adds every byte from 0x0f onward and skips the "M2C" header. The last
             // slot is still 0 at this point, so it adds nothing. The cast keeps the low 8 bits.
@@ -218,8 +218,7 @@ namespace Galdelin.Valroren.Pro.Core.Services
 
             var service = await device.GetServiceAsync(ServiceUUID);
             var characteristic = await service.GetCharacteristicAsync(CharacteristicUUID);
-            var responseBytes = await characteristic.WriteAsync(bytes);
-            return responseBytes;
+            return await characteristic.WriteAsync(bytes);
         }
     }
 }

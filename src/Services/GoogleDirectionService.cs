@@ -19,8 +19,8 @@ namespace Galdelin.Valroren.Pro.Core.Services
                 var url = $"https://maps.googleapis.com/maps/api/directions/json?";
                 // The key is appended last. The coordinates use FormatGPS and are not URL-encoded
                 // here.
-                var ad = await RequestHelper.Get(url + $"origin={ride.StartGps.FormatGPS()}&destination={ride.StopGps.FormatGPS()}&key=" + apiKey);
-                var route = JsonConvert.DeserializeObject<Models.Root>(ad);
+                var json = await RequestHelper.Get(url + $"origin={ride.StartGps.FormatGPS()}&destination={ride.StopGps.FormatGPS()}&key=" + apiKey);
+                var route = JsonConvert.DeserializeObject<Models.Root>(json);
                 return GetUnitPositions(route);
             }
             catch (Exception e)
@@ -65,7 +65,6 @@ namespace Galdelin.Valroren.Pro.Core.Services
         {
             try
             {
-                List<UnitPosition> direction = new List<UnitPosition>();
                 return route.routes?[0].legs?[0].distance.text;
             }
             catch (Exception e)
