@@ -89,10 +89,10 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             int pageIndex)
         {
             const string gid = "860766102";
-            var rids = await gsService.GetItems<Ride>(workbook, gid);
+            var rides = await gsService.GetItems<Ride>(workbook, gid);
             // Caches the rides of every unit from the last fetch. SetRideType and GetDashboard read
             // this field, and GetDashboard picks the requested unit's rides from it.
-            this.Rides = rids;
+            this.Rides = rides;
 
             // Pages are 1-based: pageIndex 2 with pageSize 20 skips 20 rows and takes rows 21 to
             // 40. A pageIndex of 0 gives a negative skip, which Skip treats as none.
@@ -196,10 +196,10 @@ namespace Galdelin.Valroren.Pro.Core.Clients
             Ride ride)
         {
             const string sheet = "713952812";
-            var p = await this.gsService.GetItems<UnitPosition>(workbook, sheet);
+            var positions = await this.gsService.GetItems<UnitPosition>(workbook, sheet);
             // Both ends are inclusive, so a position stamped exactly at the ride's start or stop
             // is included.
-            return p?.Where(b => b.UnitId == ride.UnitId && b.TimeStamp >= ride.Start && b.TimeStamp <= ride.Stop);
+            return positions?.Where(b => b.UnitId == ride.UnitId && b.TimeStamp >= ride.Start && b.TimeStamp <= ride.Stop);
         }
 
 

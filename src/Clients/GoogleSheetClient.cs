@@ -67,8 +67,7 @@ namespace Galdelin.Valroren.Pro.Core.Clients
                     var columnIndex = GetColumnIndex(fieldName, table);
                     if (columnIndex != -1 && p.SetMethod != null && row.c[columnIndex] != null)
                     {
-                        object obj = null;
-                        obj = row.c[columnIndex].v;
+                        object obj = row.c[columnIndex].v;
 
                         fieldValue = obj?.ToString();
 

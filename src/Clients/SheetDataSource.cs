@@ -21,9 +21,9 @@ namespace Galdelin.Valroren.Pro.Core.Clients
         /// <summary>
         /// The parameter is stored as the spreadsheet id, not the sheet id.
         /// </summary>
-        public SheetDataSource(string sheetId)
+        public SheetDataSource(string spreadSheetId)
         {
-            SpreadSheetId = sheetId;
+            SpreadSheetId = spreadSheetId;
         }
 
         /// <summary>

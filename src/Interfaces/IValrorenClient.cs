@@ -50,7 +50,7 @@ namespace Galdelin.Valroren.Pro.Core.Interfaces
         Task<bool> DeleteEventNotifications(int[] eventNotificationIds);
         Task<IEnumerable<Models.UnitEventViewModel>> GetEventPushNotifications(string unitCode);
 
-        Task<IEnumerable<Models.UnitEventViewModel>> CreateEventPushNotifications(IEnumerable<Galdelin.Valroren.Pro.Core.Models.UnitEventViewModel> viewModels);
+        Task<IEnumerable<Models.UnitEventViewModel>> CreateEventPushNotifications(IEnumerable<Models.UnitEventViewModel> viewModels);
         Task<bool> RemoveEventPushNotifications(int[] ids);
 
         Task<Models.EnhancedSurveillance> GetEnhancedSurveillance(string unitCode);

@@ -181,7 +181,7 @@ namespace Galdelin.Valroren.Pro.Core.PushNotifications.Services
             {
                 cachedTags = JsonConvert.DeserializeObject<string[]>(tagsString);
             }
-            return cachedTags.ToList().ToArray();
+            return cachedTags;
         }
     }
 }
