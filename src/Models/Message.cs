@@ -128,7 +128,7 @@ namespace Galdelin.Valroren.Pro.Core.Models
         {
             get
             {
-                return MessageData.Select(x => x).ToDictionary(x => x.Name, x => x.Value);
+                return MessageData.ToDictionary(x => x.Name, x => x.Value);
             }
         }
 

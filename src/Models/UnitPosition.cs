@@ -13,12 +13,12 @@ namespace Galdelin.Valroren.Pro.Core.Models
 
         public int UnitId
         {
-            get => _id;
+            get => _unitId;
             set
             {
-                if (_id == value)
+                if (_unitId == value)
                     return;
-                _id = value;
+                _unitId = value;
                 RaisePropertyChanged(nameof(UnitId));
             }
         }
@@ -76,7 +76,7 @@ namespace Galdelin.Valroren.Pro.Core.Models
 
         #region -- Private fields --
 
-        private int _id;
+        private int _unitId;
         private double _lat;
         private double _lon;
         private DateTimeOffset _timeStamp;
