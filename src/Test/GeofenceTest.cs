@@ -473,9 +473,9 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 await WaitForPage<GeofenceDetailsPage>();
 
-                var cadActivePage = (GeofenceDetailsPage)ActivePage;   
+                var newGeofencePage = (GeofenceDetailsPage)ActivePage;   
 
-                detailsVm = (GeofenceDetailsViewModel)cadActivePage.BindingContext;
+                detailsVm = (GeofenceDetailsViewModel)newGeofencePage.BindingContext;
 
                 await Task.Delay(_delay);
 

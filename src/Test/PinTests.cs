@@ -57,11 +57,11 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await Task.Delay(delay);
             await Assert(pinPage.TitleText, AppResources.EnterNewPin);
 
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             await Assert(pinPage.TitleText, AppResources.ConfirmPin);
 
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             await Assert(pinPage.TitleText, AppResources.SetPin + " " + AppResources.Completed);
             // The pause gives the completed page time to close before the next step reopens it.
@@ -79,16 +79,16 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await WaitUntil(() => pinPage.TitleText == AppResources.EnterCurrentPin, ToString(), "pinPage.TitleText should be " + AppResources.EnterCurrentPin, showErrorOnTimeout: false);
             await Assert(pinPage.TitleText, AppResources.EnterCurrentPin);
 
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             await Assert(pinPage.TitleText, AppResources.EnterNewPin);
 
             // The new PIN is all ones, so the incorrect test below fails when it enters 0000.
-            await Enter0000(pinPage, 1);
+            await EnterPin(pinPage, 1);
 
             await Assert(pinPage.TitleText, AppResources.ConfirmPin);
 
-            await Enter0000(pinPage, 1);
+            await EnterPin(pinPage, 1);
 
             await Assert(pinPage.TitleText, AppResources.SetPin + " " + AppResources.Completed);
             await Task.Delay(2000);
@@ -105,7 +105,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
             // No attempts text is shown before the first wrong entry.
             await Assert(pinPage.AttemptsText, "");
 
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             await Assert(pinPage.TitleText, AppResources.EnterCurrentPin);
             await Assert(pinPage.AttemptsText, string.Format(AppResources.AttemptsRemaining, 2));
@@ -125,13 +125,13 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await Assert(pinPage.TitleText, AppResources.EnterCurrentPin);
             await Assert(pinPage.AttemptsText, string.Format(AppResources.AttemptsRemaining, 2));
 
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             await Assert(pinPage.TitleText, AppResources.EnterCurrentPin);
             await Assert(pinPage.AttemptsText, string.Format(AppResources.AttemptRemaining, 1));
 
             // The third wrong entry uses up the attempts and sends the user to the login page.
-            await Enter0000(pinPage);
+            await EnterPin(pinPage);
 
             // Close PinPage and went to LoginPage
             await WaitForPage<LoginPage>();
@@ -141,7 +141,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
         /// Taps one digit four times with short pauses; the closing wait lets the page move to its
         /// next prompt before the title is checked.
         /// </summary>
-        private async Task Enter0000(PinPage pinPage, int digit = 0)
+        private async Task EnterPin(PinPage pinPage, int digit = 0)
         {
             for (var i = 0; i < 4; i++)
             {

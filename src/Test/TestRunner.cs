@@ -47,12 +47,12 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 if (testType == TestType.All || testType == TestType.Map)
                 {
-                    MapTests testLastPosition = new MapTests("Map TEST", testType);
-                    await testLastPosition.Run(delay);
-                    await testLastPosition.SwitchPinsFastTest(delay);
-                    await testLastPosition.RemoveItemFromListAndMapTest(delay);
-                    await testLastPosition.UpdatePinColorTest(delay);
-                    await testLastPosition.UpdatePinLocationTest(delay);
+                    MapTests mapTests = new MapTests("Map TEST", testType);
+                    await mapTests.Run(delay);
+                    await mapTests.SwitchPinsFastTest(delay);
+                    await mapTests.RemoveItemFromListAndMapTest(delay);
+                    await mapTests.UpdatePinColorTest(delay);
+                    await mapTests.UpdatePinLocationTest(delay);
                 }
 
                 if (testType == TestType.All || testType == TestType.AwayMode)
@@ -99,8 +99,8 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
                 if (testType == TestType.All || testType == TestType.Pin)
                 {
-                    PinTests maintenance = new PinTests("Pin TEST", testType);
-                    await maintenance.Run(delay);
+                    PinTests pin = new PinTests("Pin TEST", testType);
+                    await pin.Run(delay);
                 }
 
                 if (testType == TestType.Repro)
@@ -177,8 +177,8 @@ namespace Galdelin.Valroren.Pro.Core.Test
         private async Task ReproHomeTopRowHeightIssueiOS(int delay, LoginTests loginTest, TandCTest tandCTest)
         {
             //Prep 
-            GeofenceTest vm = new GeofenceTest("ReproHomeOverlayIssue", TestType.Repro);
-            await vm.PrepareReproHomeTopRowHeightIssue(delay);
+            GeofenceTest geofence = new GeofenceTest("ReproHomeOverlayIssue", TestType.Repro);
+            await geofence.PrepareReproHomeTopRowHeightIssue(delay);
 
             //Logout 
             await App.Instance.Logout(false);
