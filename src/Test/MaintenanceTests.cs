@@ -20,9 +20,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             // The result is captured before waiting, so each WaitUntil checks a fixed value. It
             // either passes straight away or times out; it does not poll a changing state.
-            var b = await App.Instance.IsInMaintenance();
-
-            var checkMaintenance = b;
+            var checkMaintenance = await App.Instance.IsInMaintenance();
 
             await WaitUntil(() => checkMaintenance, ToString(), "1 There should be maintenance", 5000);
 
@@ -34,9 +32,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
             // back to SettingsView.
             App.TestMaintenance = TestMaintenanceMode.ReturnInActiveMaintenance;
 
-            b = await App.Instance.IsInMaintenance();
-
-            checkMaintenance = b;
+            checkMaintenance = await App.Instance.IsInMaintenance();
 
             await WaitUntil(() => !checkMaintenance, ToString(), "2 There should not be any maintenance", 5000);
 
@@ -46,9 +42,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             App.TestMaintenance = TestMaintenanceMode.ReturnNull;
 
-            b = await App.Instance.IsInMaintenance();
-
-            checkMaintenance = b;
+            checkMaintenance = await App.Instance.IsInMaintenance();
 
             await WaitUntil(() => !checkMaintenance, ToString(), "3 There should not be any maintenance", 5000);
 
@@ -60,9 +54,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
             // again after leaving it.
             App.TestMaintenance = TestMaintenanceMode.ReturnActiveMaintenance;
 
-            b = await App.Instance.IsInMaintenance();
-
-            checkMaintenance = b;
+            checkMaintenance = await App.Instance.IsInMaintenance();
 
             await WaitUntil(() => checkMaintenance, ToString(), "4 There should be maintenance", 5000);
 
@@ -72,9 +64,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             App.TestMaintenance = TestMaintenanceMode.ReturnEmtpyMaintenance;
 
-            b = await App.Instance.IsInMaintenance();
-
-            checkMaintenance = b;
+            checkMaintenance = await App.Instance.IsInMaintenance();
 
             await WaitUntil(() => !checkMaintenance, ToString(), "5 There should not be any maintenance", 5000);
 

@@ -248,8 +248,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
 
             // unit should not be on list or map
             App.Units.Remove(App.Units.First(x => x.UnitName == unit));
-            var list = App.Units;
-            await UpdateUnits(list.ToList());
+            await UpdateUnits(App.Units.ToList());
             vm.IsFilteringUnits = true;
 
             // expand group0
@@ -285,15 +284,13 @@ namespace Galdelin.Valroren.Pro.Core.Test
             // The state is changed on the shared unit object before the refresh, so the pin image
             // has to follow ActualState.
             App.Units.First(x => x.UnitName == unit).ActualState = UnitState.Green;
-            var list = App.Units;
-            await UpdateUnits(list.ToList());
+            await UpdateUnits(App.Units.ToList());
             customPin = vm.CustomPins.First(x => x.Name == unit);
             await Assert(customPin.Image == "green_circle", "Pin.Image should be green_circle, but is " + customPin.Image);
             await Assert(vm.CustomPins.Count == 2, "Count should be 2");
 
             App.Units.First(x => x.UnitName == unit).ActualState = UnitState.Orange;
-            list = App.Units;
-            await UpdateUnits(list.ToList());
+            await UpdateUnits(App.Units.ToList());
             customPin = vm.CustomPins.First(x => x.Name == unit);
             await Assert(customPin.Image == "orange_circle", "Pin.Image should be orange_circle, but is " + customPin.Image);
             await Assert(vm.CustomPins.Count == 2, "Count should be 2");
@@ -321,8 +318,7 @@ namespace Galdelin.Valroren.Pro.Core.Test
             // to follow Lat and Lon.
             App.Units.First(x => x.UnitName == unit).Lat = lat + 0.1;
             App.Units.First(x => x.UnitName == unit).Lon = lon + 0.1;
-            var list = App.Units;
-            await UpdateUnits(list.ToList());
+            await UpdateUnits(App.Units.ToList());
             customPin = vm.CustomPins.First(x => x.Name == unit);
             await Assert(customPin.Position.Latitude == lat + 0.1 && customPin.Position.Longitude == lon + 0.1, $"Pin.Position should be {lat + 0.1}, {lon + 0.1}, but is {customPin.Position.Latitude}, {customPin.Position.Longitude}");
             await Assert(vm.CustomPins.Count == 2, "Count should be 2");
@@ -531,16 +527,16 @@ namespace Galdelin.Valroren.Pro.Core.Test
             await Assert(vm.HasEnhancedSurveillanceEndDate == false, "HasEnhancedSurveillanceEndDate should be false");
             await Assert(!string.IsNullOrEmpty(vm.SelectedUnit.EnhancedSurveillance.UnitCode), "UnitCode should NOT be null");
 
-            var tmpE = vm.SelectedUnit.EnhancedSurveillance.EndedOn;
-            await Assert(tmpE == null, $"EndedOn should be null");
+            var endedOn = vm.SelectedUnit.EnhancedSurveillance.EndedOn;
+            await Assert(endedOn == null, $"EndedOn should be null");
 
             await Task.Delay(delay);
             // Enabling the end date without choosing a time must leave EndedOn unset.
             vm.HasEnhancedSurveillanceEndDate = true;
-            tmpE = vm.SelectedUnit.EnhancedSurveillance.EndedOn;
+            endedOn = vm.SelectedUnit.EnhancedSurveillance.EndedOn;
 
             // Away mode should not be enabled since no date is selected
-            await Assert(tmpE == null, $"EndedOn should be null but is {vm.SelectedUnit.EnhancedSurveillance.EndedOn}");
+            await Assert(endedOn == null, $"EndedOn should be null but is {vm.SelectedUnit.EnhancedSurveillance.EndedOn}");
 
             await Task.Delay(delay);
 
