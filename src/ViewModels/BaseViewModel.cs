@@ -18,7 +18,8 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 // change.
                 if (Equals(_pullToRefreshCommand, value))
                 {
-                    return;                }
+                    return;
+                }
                 _pullToRefreshCommand = value;
                 RaisePropertyChanged(nameof(PullToRefreshCommand));
             }
