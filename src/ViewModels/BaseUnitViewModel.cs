@@ -526,7 +526,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 
             // Holds only children whose state actually changed; the event reports these, whether
             // they were selected or cleared.
-            List<Unit> toRemove = new List<Unit>();
+            List<Unit> changedChildren = new List<Unit>();
 
             // Toggle selected on child units
             foreach (var item in children)
@@ -534,12 +534,12 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                 if (item.IsSelected != unit.IsSelected)
                 {
                     item.IsSelected = unit.IsSelected;
-                    toRemove.Add(item);
+                    changedChildren.Add(item);
                 }
             }
 
             // Raised with a null sender, so handlers must not rely on it.
-            UnitsAddedOrRemoved?.Invoke(null, toRemove);
+            UnitsAddedOrRemoved?.Invoke(null, changedChildren);
         }
 
         /// <summary>
@@ -635,7 +635,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
                                                          || (b.GroupLabel != null && b.GroupLabel.NormalizeForSearch().Contains(search)))
                                                 .ToList();
 
-            GroupedUnits = new ObservableCollection<Unit>(filteredUnits.ToList());
+            GroupedUnits = new ObservableCollection<Unit>(filteredUnits);
 
             RaisePropertyChanged(nameof(NoGroupedUnits));
         }
