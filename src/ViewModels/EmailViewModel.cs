@@ -133,8 +133,7 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
             if (string.IsNullOrWhiteSpace(Email))
                 return false;
 
-            bool isMatch = Regex.IsMatch(Email, MatchEmailPattern, RegexOptions.IgnoreCase);
-            return isMatch;
+            return Regex.IsMatch(Email, MatchEmailPattern, RegexOptions.IgnoreCase);
         }
 
         #endregion
