@@ -848,16 +848,16 @@ namespace Galdelin.Valroren.Pro.Core.ViewModels
 				MessageData = messageData,
 				Sent = DateTime.Now,
 			};
-			var m = await App.DataService.CreateMessage(message);
-			if (m == null)
+			var createdMessage = await App.DataService.CreateMessage(message);
+			if (createdMessage == null)
 			{
-				return m;
+				return createdMessage;
 			}
 
 			// The messageId is added only after the server returns the created message, because
 			// the id exists only at that point.
-			m.MessageData.Add(new MessageData { Name = "messageId", Value = m.Id.ToString() });
-			return m;
+			createdMessage.MessageData.Add(new MessageData { Name = "messageId", Value = createdMessage.Id.ToString() });
+			return createdMessage;
 		}
 
 		private void ClearLogging()
