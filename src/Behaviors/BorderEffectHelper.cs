@@ -11,7 +11,7 @@ namespace Galdelin.Valroren.Pro.Core.Behaviors {
 		}
 
 		public static readonly BindableProperty BorderEffectProperty =
-			BindableProperty.CreateAttached("AttachEffect", typeof(BorderEffect), typeof(BorderEffectHelper), default(BorderEffect), propertyChanged: OnBorderEffectChanged);
+			BindableProperty.CreateAttached("BorderEffect", typeof(BorderEffect), typeof(BorderEffectHelper), default(BorderEffect), propertyChanged: OnBorderEffectChanged);
 
 		/// <summary>
 		/// Only visual elements take effects. The previous effect is removed, so a new value
